@@ -1,0 +1,138 @@
+using System;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using CyviNor.Client.Utils;
+using NLog;
+
+namespace CyviNor.Client.Services
+{
+    public class NetworkConnectivityService : Base.NotifyPropertyBase
+    {
+        private readonly Logger mLogger;
+
+        private bool _connected;
+        public bool Connected
+        {
+            get { return _connected; }
+            private set
+            {
+                if(_connected == value) return;
+                _connected = value;
+
+                RaisePropertyChangedOnUiThread(nameof(Connected));
+                mLogger.Info("Connected: {0}", value);
+
+
+                Execute.PostToUIThread(
+                    () =>
+                    {
+                        if(ExternalConnectivityChanged != null)
+                        {
+                            ExternalConnectivityChanged(this, new ConnectivityEventArgs(_connected));
+                        }
+                    }
+                );
+            }
+        }
+        public event EventHandler<ConnectivityEventArgs> ExternalConnectivityChanged;
+        DeferredAction _updateAction;
+
+        // External method declare
+        [DllImport("wininet.dll")]
+        private extern static bool InternetGetConnectedState(out int description, int reserved);
+
+
+        public NetworkConnectivityService()
+        {
+            mLogger = LogManager.GetLogger(nameof(NetworkConnectivityService));
+
+            _connected = true;
+            // Create our deferred action to avoid high volume of events from Windows
+            _updateAction = DeferredAction.Create(_UpdateAction);
+
+            NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
+            NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
+
+            _UpdateAction();
+        }
+
+        private void OnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
+        {
+            _updateAction.Defer(TimeSpan.FromSeconds(2));
+        }
+
+        private void OnNetworkAddressChanged(object sender, EventArgs e)
+        {
+            _updateAction.Defer(TimeSpan.FromSeconds(2));
+        }
+
+        private void _UpdateAction()
+        {
+            UpdateConnectivityTask();
+        }
+
+
+        public Task UpdateConnectivityTask()
+        {
+            var task = Task.Run(TestConnectivity).ContinueWith(
+                t =>
+                {
+                    if(!t.IsCompleted)
+                    {
+                        return;
+                    }
+
+                    Connected = t.Result;
+                });
+
+            task.ConfigureAwait(true);
+            return task;
+        }
+
+        private bool _GetConnectedState()
+        {
+            int desc;
+            var connected = InternetGetConnectedState(out desc, 0);
+
+            return connected;
+        }
+
+        private bool TestConnectivity()
+        {
+            var connected = _GetConnectedState();
+            if(!connected) return connected;
+
+            var pingTest = false;
+            bool httpTest = false;
+            var pinger = new Ping();
+            try
+            {
+                var pingReply = pinger.Send(IPAddress.Parse("1.1.1.1"));
+                if(pingReply?.Status == IPStatus.Success)
+                {
+                    pingTest = true;
+                }
+            }
+            catch (Exception) { }
+
+            var url = "http://www.google.com";
+
+            try
+            {
+                using(var client = new WebClient())
+                using(client.OpenRead(url))
+                {
+                    httpTest = true;
+                }
+            }
+            catch
+            {
+                httpTest = false;
+            }
+
+            return httpTest || pingTest;
+        }
+    }
+}

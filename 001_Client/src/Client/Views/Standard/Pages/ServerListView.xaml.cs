@@ -1,0 +1,85 @@
+using CyviNor.Client.Common;
+using CyviNor.Client.ViewModel;
+using CyviNor.Client.ViewModel.Element;
+using CyviNor.Client.Views.Standard.Elements;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
+using System.Windows.Input;
+
+using BatchedObservableCollection.WPF;
+using ZALNEVEL;
+using ZALNEVEL.Data.Entity;
+using Bando = ZALNEVEL.Data.Entity.City;
+using GalaSoft.MvvmLight.Ioc;
+
+
+namespace CyviNor.Client.Views.Standard.Pages
+{
+	/// <summary>
+	/// Interaction logic for ServerListView.xaml
+	/// </summary>
+	public partial class ServerListView : UserControl
+	{
+		List<string> m_CityList;
+		public ServerListView()
+		{
+			this.m_CityList = new List<string>();
+			this.InitializeComponent();
+		}
+
+		private void OnCity_DoubleClick(object sender, MouseButtonEventArgs e)
+		{
+			if(((sender as DockPanel)?.DataContext as Bando) is Bando targetBando)
+			{
+				//  Prepare dialogue target
+				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(targetBando);
+				((IMainWindow)Application.Current?.MainWindow)?.DisplayModalView(new ModalView(new ConnectDialog()));
+			}
+		}
+
+		private void OnServer_DoubleClick(object sender, MouseButtonEventArgs e)
+		{
+			if(((sender as DockPanel)?.DataContext as Server) is Server targetServer)
+			{
+				//  Prepare dialogue target
+				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(targetServer);
+
+				((IMainWindow)Application.Current?.MainWindow)?.DisplayModalView(new ModalView(new ConnectDialog()));
+			}
+		}
+
+		private void ToggleButton_Checked(object sender, RoutedEventArgs e)
+		{
+			ToggleButton toggle = sender as ToggleButton;
+			Bando city = toggle.DataContext as Bando;
+
+			if(toggle.IsChecked == true)
+			{
+				if (this.m_CityList.Contains(city?.Prefix) == false)
+				{
+					this.m_CityList.Add(city?.Prefix);
+				}
+			}
+			else if (this.m_CityList.Contains(city?.Prefix) == true)
+			{
+				this.m_CityList.Remove(city?.Prefix);
+			}
+		}
+		private void ToggleButton_Loaded(object sender, RoutedEventArgs e)
+		{
+			ToggleButton toggle = sender as ToggleButton;
+			Bando city = toggle.DataContext as Bando;
+
+			if (this.m_CityList.Contains(city?.Prefix))
+			{
+				toggle.IsChecked = true;
+			}
+		}
+	}
+}

@@ -1,0 +1,55 @@
+namespace CyviNor.Client.ViewModel.Element {
+    using System.Data.Entity;
+    using System.Windows;
+    using CommandLine;
+    using ImageFileCache;
+    using CyviNor.Client.Services;
+    using CyviNor.Client.Utils;
+    using CyviNor.Client.ViewModel;
+    using CyviNor.Client.ViewModel.Element;
+    using ZALNEVEL.Data;
+    using ZALNEVEL.Data.Entity;
+    using ZALNEVEL.MapControl;
+    
+    
+    public class VpnErrorViewModel : VpnViewModelBase {
+        
+        private string vpnError;
+        
+        [System.Diagnostics.DebuggerStepThroughAttribute()]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public VpnErrorViewModel(CyviNor.Client.Services.IVpnService vpnService) : 
+                base(vpnService) {
+            vpnService.VpnInitiateError += this.OnVpnError;
+            vpnService.VpnConnectionError += this.OnVpnError;
+        }
+        
+        [System.Diagnostics.DebuggerStepThroughAttribute()]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnVpnError(object sender, ExceptionEventArgs e) {
+            if ((e.Error is ZALNEVEL.Vpn.VpnAuthenticationException)) {
+                this.VpnError = ZALNEVEL.Resources.Strings.AUTHENTICATION_INVALID_CREDENTIALS;
+                return;
+            }
+            this.VpnError = (e.Error?.Message);
+        }
+        
+        public string VpnError {
+            [System.Diagnostics.DebuggerStepThroughAttribute()]
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get {
+                return this.vpnError;
+            }
+            [System.Diagnostics.DebuggerStepThroughAttribute()]
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set {
+                if (((string.IsNullOrEmpty(value) 
+                            || (this.vpnError == value)) 
+                            == false)) {
+                    this.vpnError = value;
+                    this.RaisePropertyChanged(CyviNor.oKtdFwESdHeKNMmkdL8.uUGCryr9pNxPq());
+                }
+            }
+        }
+    }
+}

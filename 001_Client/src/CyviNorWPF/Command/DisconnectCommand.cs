@@ -1,0 +1,45 @@
+using System.Runtime.CompilerServices;
+using System;
+using System.Windows.Input;
+using NLog;
+using CyviNor.Client.Services;
+
+namespace CyviNor.Client.Command
+{
+    public class DisconnectCommand : ICommand
+    {
+
+        private IVpnService vpnService;
+
+        private Logger log;
+
+        private bool canExecuteCommand;
+
+        public event EventHandler CanExecuteChanged;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DisconnectCommand(IVpnService vpnService)
+        {
+            log = LogManager.GetLogger("CyviNorWPF.Command.DisconnectCommand");
+            canExecuteCommand = true;
+            this.vpnService = vpnService;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CanExecute(object parameter)
+        {
+            return canExecuteCommand;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async void Execute(object parameter)
+        {
+            canExecuteCommand = false;
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            log.Info("Disconnect on-demand requested by user.");
+            await vpnService.DisconnectConnection();
+            canExecuteCommand = true;
+        }
+
+    }
+}

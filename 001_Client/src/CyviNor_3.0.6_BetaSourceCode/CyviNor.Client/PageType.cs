@@ -1,0 +1,9 @@
+namespace CyviNor.Client
+{
+    public enum PageType
+    {
+        LOGIN,
+        QUICK_CONNECT,
+        SETTINGS
+    }
+}

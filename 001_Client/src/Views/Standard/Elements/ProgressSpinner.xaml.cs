@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace CyviNor.Client.Views.Standard.Elements
+{
+    /// <summary>
+    /// Interaction logic for ProgressSpinner.xaml
+    /// </summary>
+    public partial class ProgressSpinner : UserControl
+    {
+        public ProgressSpinner()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace CyviNor.Client.Views.Standard.Elements
+{
+    /// <summary>
+    /// Interaction logic for VpnErrorDialog.xaml
+    /// </summary>
+    public partial class VpnErrorDialog : UserControl
+    {
+        public VpnErrorDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}
