@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Ioc;
 using CyviNor.Client.Command;
 using CyviNor.Client.ViewModel.Element;
 using CyviNor.Client.ViewModel.Page;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CyviNor.Client.ViewModel
 {

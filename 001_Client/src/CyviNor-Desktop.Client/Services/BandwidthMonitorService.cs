@@ -1,4 +1,3 @@
-using CyviNor.Client.Services.Interfaces;
 using System;
 using ZALNEVEL.Vpn;
 using System.Windows;

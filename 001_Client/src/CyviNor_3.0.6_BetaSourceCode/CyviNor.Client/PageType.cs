@@ -4,6 +4,8 @@ namespace CyviNor.Client
     {
         LOGIN,
         QUICK_CONNECT,
-        SETTINGS
+        SETTINGS,
+        SPLASH,
+        NONE
     }
 }

@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using CyviNor.Client.Messages;
 using CyviNor.Client.Resources;
-using CyviNor.Client.Themes;
 using CyviNor.Client.Utils;
 using CyviNor.Client.View;
 using CyviNor.Client.ViewModel;

@@ -10,7 +10,6 @@ using GalaSoft.MvvmLight.Command;
 using CyviNor.Client.Configuration;
 using CyviNor.Client.Properties;
 using CyviNor.Client.Resources;
-using CyviNor.Client.Controllers;
 using Resources = CyviNor.Client.Resources;
 
 namespace CyviNor.Client.Views.Updater

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CyviNor.Client.ViewModel.Element {
     public class ConnectDialogViewModel : ViewModelBase {

@@ -5,7 +5,7 @@ using CyviNor.Client.Services;
 using CyviNor.Client.Utils;
 using CyviNor.Client.Views;
 using CyviNor.Client.Views.Standard.Elements;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.RegularExpressions;

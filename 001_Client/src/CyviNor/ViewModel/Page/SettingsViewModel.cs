@@ -18,7 +18,6 @@ using CyviNor.Client;
 using ZALNEVEL.Extension;
 using ZALNEVEL.Utils;
 using ZALNEVEL.Vpn;
-using CyviNor.Client.Exceptions;
 using ZALNEVEL.Vpn.Cipher;
 using ZALNEVEL.Animation;
 using System.Windows;

@@ -6,7 +6,7 @@ using CyviNor.Client.Command;
 using CyviNor.Client.Messages;
 using CyviNor.Client.Resources;
 using CyviNor.Client.Services;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CyviNor.Client.ViewModel.Element {
 	public class TaskbarViewModel : VpnViewModelBase {

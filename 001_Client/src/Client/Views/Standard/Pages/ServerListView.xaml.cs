@@ -1,4 +1,3 @@
-using CyviNor.Client.Common;
 using CyviNor.Client.ViewModel;
 using CyviNor.Client.ViewModel.Element;
 using CyviNor.Client.Views.Standard.Elements;

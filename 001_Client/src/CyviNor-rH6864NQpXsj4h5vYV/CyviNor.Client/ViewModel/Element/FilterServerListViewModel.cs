@@ -1,7 +1,7 @@
 using CyviNor.Client.Command;
 using CyviNor.Client.Services;
 using CyviNor.Client.Utils;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Views;
-using CyviNor.Client.DependencyInjection;
 using CyviNor.Client.Resources;
 using CyviNor.Client.Services;
 using CyviNor.Client.View;

@@ -1,10 +1,8 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Command;
 using CyviNor.Client.Command;
-using CyviNor.Client.Master;
 using CyviNor.Client.Resources;
 using CyviNor.Client.Services;
-using CyviNor.Client.Utilities;
 using CyviNor.Utilities;
 using System.ComponentModel;
 using System.Net;

@@ -7,7 +7,7 @@ using GalaSoft.MvvmLight.Ioc;
 using CyviNor.Client.Command;
 using CyviNor.Client.Data.Entity;
 using CyviNor.Client.Services;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using ZALNEVEL.Data.Entity;
 using ZALNEVEL.Vpn;
