@@ -2,14 +2,12 @@ namespace CyviNor.Client.ViewModel.Element {
     using System.Data.Entity;
     using System.Windows;
     using CommandLine;
-    using ImageFileCache;
     using CyviNor.Client.Services;
     using CyviNor.Client.Utils;
     using CyviNor.Client.ViewModel;
     using CyviNor.Client.ViewModel.Element;
     using ZALNEVEL.Data;
     using ZALNEVEL.Data.Entity;
-    using ZALNEVEL.MapControl;
     
     
     public class VpnErrorViewModel : VpnViewModelBase {
@@ -47,7 +45,7 @@ namespace CyviNor.Client.ViewModel.Element {
                             || (this.vpnError == value)) 
                             == false)) {
                     this.vpnError = value;
-                    this.RaisePropertyChanged(CyviNor.oKtdFwESdHeKNMmkdL8.uUGCryr9pNxPq());
+                    this.RaisePropertyChanged(nameof(VpnError));
                 }
             }
         }

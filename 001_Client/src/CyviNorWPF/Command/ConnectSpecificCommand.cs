@@ -40,12 +40,12 @@ namespace CyviNor.Client.Command
             if (parameter is City city)
             {
                 log.Info("Connect specific command requested by user. City {0}.", city.Name);
-                vpnService.Connect(city, connectionType: null, protocolType: null);
+                vpnService.Connect(city, ConnectionType: null, ProtocolType: null);
             }
             if (parameter is Server server)
             {
                 log.Info("Connect specific command requested by user. City {0}.", server.Name);
-                vpnService.Connect(server, connectionType: null, protocolType: null);
+                vpnService.Connect(server, ConnectionType: null, ProtocolType: null);
             }
         }
 

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Navigation;
 using AppLimit.NetSparkle;
-using AppLimit.NetSparkle.Sparkle;
+using static AppLimit.NetSparkle.Sparkle;
 using GalaSoft.MvvmLight.Command;
 using CyviNor.Client.Configuration;
 using CyviNor.Client.Properties;

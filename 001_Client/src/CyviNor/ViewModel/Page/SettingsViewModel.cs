@@ -15,16 +15,12 @@ using CyviNor.Client.Data;
 using ZALNEVEL.Data.Entity;
 using NLog;
 using CyviNor.Client;
-using ZALNEVEL.Extension;
 using ZALNEVEL.Utils;
 using ZALNEVEL.Vpn;
-using ZALNEVEL.Vpn.Cipher;
-using ZALNEVEL.Animation;
 using System.Windows;
 using System.Windows.Controls;
 using CyviNor.Utilities;
 using CyviNor.Client.Data.Entity;
-using CyviNor.Client.Log;
 
 namespace CyviNor.Client.ViewModel.Page
 {
@@ -167,7 +163,7 @@ namespace CyviNor.Client.ViewModel.Page
 
 			SimpleIoc.Default.Unregister<INetworkInfoService>();
 
-			if (SettingService.NetworkInfoService == NetworkCheck.Software)
+			if (SettingService.NetworkInfoService == NetworkInfoServiceType.CYVINOR)
 				SimpleIoc.Default.Register<INetworkInfoService, NetworkInfoService>();
 
 			var networkService = SimpleIoc.Default.GetInstance<INetworkInfoService>();

@@ -9,10 +9,9 @@ using System.Linq;
 using System.Windows.Input;
 using ZALNEVEL;
 using ZALNEVEL.Data.Entity;
-using ZALNEVEL.Extension;
 using ZALNEVEL.Utils;
 using ZALNEVEL.Vpn;
-using ZALNEVEL.Vpn.OpenVpnConfiguration;
+using static ZALNEVEL.Vpn.OpenVpnConfiguration;
 
 namespace CyviNor.Client.ViewModel.Element
 {

@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Views;
 using CyviNor.Client.Resources;
 using CyviNor.Client.Services;
 using CyviNor.Client.View;

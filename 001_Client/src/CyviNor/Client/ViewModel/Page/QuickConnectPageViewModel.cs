@@ -81,7 +81,7 @@ namespace CyviNor.Client.ViewModel.Page
             if (!string.IsNullOrEmpty(_settingsProviderService.LastConnectedCountry))
             {
                 lastConnectedCountry = _serverProviderService.Countries.Where(cnt => { return !cnt.IsHidden; })
-                    .FirstOrDefault(a => a.Name == _settingsProviderService.LastConnectedCountry);
+                    .FirstOrDefault(a => a.CountryCode == _settingsProviderService.LastConnectedCountry);
             }
             if (lastConnectedCountry != null)
             {
@@ -109,20 +109,20 @@ namespace CyviNor.Client.ViewModel.Page
                     {
                         _serverProviderService.SelectedCity = lastConnectedServer.City;
                         _serverProviderService.SelectedCountry = lastConnectedServer.City.Country;
-                        vpnService?.Connect(lastConnectedServer);
+                        vpnService?.Connect(lastConnectedServer, null, null);
                     }
                 }
                 else if (lastConnectedCity != null)
                 {
                     _serverProviderService.SelectedCity = lastConnectedCity;
                     _serverProviderService.SelectedCountry = lastConnectedCity.Country;
-                    vpnService?.Connect(lastConnectedCity);
+                    vpnService?.Connect(lastConnectedCity, null, null);
                 }
                 else if (lastConnectedCountry != null)
                 {
                     _serverProviderService.SelectedCountry = lastConnectedCountry;
                     _serverProviderService.SelectedCity = null;
-                    vpnService?.Connect(lastConnectedCountry);
+                    vpnService?.Connect(lastConnectedCountry, null, null);
                 }
             }
             else if (_settingsProviderService.StartupType == StartupType.FASTEST_IN_COUNTRY)
@@ -133,7 +133,7 @@ namespace CyviNor.Client.ViewModel.Page
                         a => a.CountryCode == _settingsProviderService.StartupCountry);
                 if (country != null)
                 {
-                    vpnService?.Connect(country);
+                    vpnService?.Connect(country, null, null);
                     _serverProviderService.SelectedCountry = country;
                 }
             }
@@ -153,7 +153,7 @@ namespace CyviNor.Client.ViewModel.Page
                             .Where(
                                 x => x.PingResponseTime.HasValue)
                             .OrderBy(city => city.PingResponseTime)
-                            .FirstOrDefault());
+                            .FirstOrDefault(), null, null);
                     _serverProviderService.SelectedCountry = bestConnection.Country;
                     _serverProviderService.SelectedCity = null;
                 }
