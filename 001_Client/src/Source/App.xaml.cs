@@ -12,6 +12,7 @@ using Microsoft.HockeyApp;
 using Microsoft.Shell;
 using NLog;
 using NLog.Config;
+using NLog.LayoutRenderers;
 using NLog.Targets;
 using System;
 using System.Collections.Generic;
@@ -48,7 +49,7 @@ namespace CyviNor.Client
                 var app = new App();
 
                 // Set command line arguments.
-                Parser.Default.ParseArguments(Environment.GetCommandLineArgs(), app._options);
+                Parser.Default.ParseArguments(() => app._options, Environment.GetCommandLineArgs());
 
                 // Set log settings.
                 var logConfig = new LoggingConfiguration();
@@ -65,6 +66,7 @@ namespace CyviNor.Client
                 };
                 if (app._options.StarDateLogging)
                 {
+                    LayoutRenderer.Register<Log.StarDateLayoutRenderer>("star-date");
                     logTarget.Layout =
                         @"${longdate}|${pad:padding=5:inner=${level:uppercase=true}}|${star-date}|${callsite:includeNamespace=False:cleanNamesOfAsyncContinuations=True}|${message} ${exception:format=tostring}";
                 }
@@ -106,6 +108,8 @@ namespace CyviNor.Client
 
         protected override async void OnStartup(StartupEventArgs e)
         {
+            Execute.InitializeWithCurrentContext();
+
             // Kill any orphaned OpenVPN processes.
             try
             {

@@ -6,16 +6,16 @@ namespace CyviNor.Client
 {
     public class Options
     {
-        [Option("simple", DefaultValue = false)]
+        [Option("simple", Default = false)]
         public bool SimpleMode { get; set; }
 
-        [Option("silent", DefaultValue = false)]
+        [Option("silent", Default = false)]
         public bool HideToTaskBar { get; set; }
 
-        [Option("trace", DefaultValue = false)]
+        [Option("trace", Default = false)]
         public bool TraceLog { get; set; }
 
-        [Option("kirk", DefaultValue = false)]
+        [Option("kirk", Default = false)]
         public bool StarDateLogging { get; set; }
     }
 }

@@ -69,7 +69,7 @@ namespace CyviNor.Client.Services
         {
             switch (e.PropertyName)
             {
-                case "PreventIPv6Traffic":
+                case "KillSwitch":
 
                     if (vpnService?.ConnectionStatus != VpnConnectionStatus.Connected || vpnService?.ConnectionVpnType == VpnConnectionType.OpenVpn)
                     {

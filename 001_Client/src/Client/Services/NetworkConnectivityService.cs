@@ -109,7 +109,7 @@ namespace CyviNor.Client.Services
             var pinger = new Ping();
             try
             {
-                var pingReply = pinger.Send(IPAddress.Parse("1.1.1.1"));
+                var pingReply = pinger.Send(IPAddress.Parse(Configuration.ApplicationSettings.Instance.ConnectivityPingAddress));
                 if(pingReply?.Status == IPStatus.Success)
                 {
                     pingTest = true;
@@ -117,7 +117,7 @@ namespace CyviNor.Client.Services
             }
             catch (Exception) { }
 
-            var url = "http://www.google.com";
+            var url = Configuration.ApplicationSettings.Instance.ConnectivityProbeUrl;
 
             try
             {

@@ -17,7 +17,6 @@ using NLog;
 using ZALNEVEL.Api;
 using ZALNEVEL.Data.Context;
 using ZALNEVEL.Data.Entity;
-using ZALNEVEL.Utils.Extensions;
 
 namespace CyviNor.Client.Services
 {
@@ -387,7 +386,7 @@ namespace CyviNor.Client.Services
 			{
 				try
 				{
-					var ping = pingSender.Send(x.Prefix + ".cyvinor.com", 500);
+					var ping = pingSender.Send(x.Prefix + Configuration.ApplicationSettings.Instance.PingDomain, 500);
 
 					if (ping is {Status: IPStatus.Success})
 					{

@@ -55,7 +55,7 @@ namespace CyviNor.Client.Services
             }
 
             // Send off to our even handler
-            Application.Current?.Dispatcher?.InvokeAsync(() =>
+            Utils.Execute.PostToUIThread(() =>
             {
                 BandwidthChanged?.Invoke(
                     this,

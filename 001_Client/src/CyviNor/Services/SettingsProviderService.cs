@@ -133,7 +133,7 @@ namespace CyviNor.Client.Services
             LastConnectedServer = settings.LastConnectedServer;
             ActiveProtocol = settings.ActiveProtocol;
             ActiveProtocolType = settings.ActiveProtocolType;
-            Scramble = settings.Scramble ? OpenVpnConfiguration.OpenVpnScrambleMode.CloakScramble : OpenVpnConfiguration.OpenVpnScrambleMode.None;
+            Scramble = settings.Scramble ? OpenVpnConfiguration.OpenVpnScrambleMode.Obfuscate : OpenVpnConfiguration.OpenVpnScrambleMode.None;
             Port = settings.Port;
             NetworkInfoService = settings.NetworkInfoService;
             KillSwitch = settings.KillSwitch;

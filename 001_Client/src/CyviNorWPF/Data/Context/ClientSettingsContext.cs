@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 
 namespace CyviNor.Client.Data.Context
 {
+    [DbConfigurationType(typeof(ZALNEVEL.Data.Context.VpnDbConfiguration))]
     public class ClientSettingsContext : DbContext
     {
 

@@ -88,7 +88,7 @@ namespace CyviNor.Client.Services {
 				if (ConnectedServer?.Capacity > 85) {
 					Messenger.Default.Send(new NotifyUserMessage(Strings.POPUP_HIGH_LOAD));
 				} else if ((ConnectedServer?.ScheduledMaintenanceDate != DateTime.MinValue) && (ConnectedServer?.ScheduledMaintenanceDate != null)) {
-					TimeSpan timeBeforeMaint = DateTime.Now - ConnectedServer.ScheduledMaintenanceDate;
+					TimeSpan timeBeforeMaint = ConnectedServer.ScheduledMaintenanceDate - DateTime.Now;
 					if (timeBeforeMaint.Hours <= 1) {
 						Messenger.Default.Send(new NotifyUserMessage(string.Format(Strings.POPUP_MAINT_MIN, timeBeforeMaint.Minutes)));
 					} else if (timeBeforeMaint.Hours <= 6) {
@@ -134,7 +134,7 @@ namespace CyviNor.Client.Services {
 				this._log.Info("Vpn State Was {0}, Set To {1}", this._connectionStatus, value);
 				if (value == VpnConnectionStatus.Connected) {
 					_settingsProviderService.LastConnectedServer = ConnectedServer.Name;
-					_settingsProviderService.LastConnectedCity = ConnectedServer.City.Name;
+					_settingsProviderService.LastConnectedCity = ConnectedServer.City.Prefix;
 					_settingsProviderService.LastConnectedCountry = ConnectedServer.City.Country.CountryCode;
 				}
 
@@ -248,7 +248,7 @@ namespace CyviNor.Client.Services {
 			Server bestServer = City.Servers
 				.Where(x => x.ServerConfigurations.Any(sc => sc.ConnectionType == ConnectionType
 					&& !(sc.Capacity >= 100)
-					&& (ConnectionType != VpnConnectionType.OpenVpn || (sc.Protocol == ProtocolType && sc.ScrambleEnabled == _settingsProviderService.Scramble)))
+					&& (ConnectionType != VpnConnectionType.OpenVpn || (sc.Protocol == ProtocolType && sc.ScrambleEnabled == (_settingsProviderService.Scramble != OpenVpnConfiguration.OpenVpnScrambleMode.None))))
 					&& !x.IsHidden)
 				.OrderBy(x => x.Capacity)
 				.Take(4)
@@ -281,7 +281,7 @@ namespace CyviNor.Client.Services {
 			}
 
 			ServerConfiguration configuration = Server.ServerConfigurations.FirstOrDefault(x => x.ConnectionType == ConnectionType
-				&& (ConnectionType != VpnConnectionType.OpenVpn || (x.Protocol == ProtocolType && x.ScrambleEnabled == _settingsProviderService.Scramble)));
+				&& (ConnectionType != VpnConnectionType.OpenVpn || (x.Protocol == ProtocolType && x.ScrambleEnabled == (_settingsProviderService.Scramble != OpenVpnConfiguration.OpenVpnScrambleMode.None))));
 			if (configuration == null) {
 				VpnInitiateError?.Invoke(this, new ExceptionEventArgs(new ServerConfigurationNotFoundException(Server, "No matching configuration found for the selected server")));
 				return;
@@ -289,7 +289,7 @@ namespace CyviNor.Client.Services {
 
 			TimeSpan? timeBeforeMaint = null;
 			if (Server.ScheduledMaintenanceDate != DateTime.MinValue) {
-				timeBeforeMaint = DateTime.Now - Server.ScheduledMaintenanceDate;
+				timeBeforeMaint = Server.ScheduledMaintenanceDate - DateTime.Now;
 			}
 
 			if (timeBeforeMaint?.Hours <= 6) {
@@ -323,7 +323,7 @@ namespace CyviNor.Client.Services {
 					OpenVpnConfiguration openVpnConfiguration = new OpenVpnConfiguration(_userProviderService.User, configuration.Server, configuration,
 						Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenVPN"),
 						Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenVPN"),
-						"ca.crt", "ta.key") {
+						"client.ovpn", "ca.crt") {
 						OpenVpnFileName = "openvpn.exe"
 					};
 					openVpnConfiguration.TapInterface = NetworkInterfaceExtensions.GetSupportedTapDevice(NetworkInterface.GetAllNetworkInterfaces());

@@ -86,7 +86,7 @@ namespace CyviNor.Client.Services
             else
                 return;
 
-            _httpClient.GetStringAsync("https://ip-lookup.example/")
+            _httpClient.GetStringAsync(Configuration.ApplicationSettings.Instance.IpLookupUrl)
                 .ContinueWith(RefreshServerWebResponse, TaskScheduler.Default).ConfigureAwait(true);
         }
 

@@ -1,0 +1,20 @@
+#region Using Directives
+
+using System.Data.Entity;
+using SQLite.CodeFirst;
+using ZALNEVEL.Data.Context;
+
+#endregion
+
+namespace ZALNEVEL.Classes
+{
+	/// <summary>
+	/// Vpn_SqliteCreateDatabaseIfNotExists - Creates the VpnContext tables in a SQLite file that has none.
+	/// </summary>
+	public class Vpn_SqliteCreateDatabaseIfNotExists : SqliteCreateDatabaseIfNotExists<VpnContext>
+	{
+		public Vpn_SqliteCreateDatabaseIfNotExists(DbModelBuilder modelBuilder) : base(modelBuilder)
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace ZALNEVEL.Vpn
+{
+	/// <summary>
+	/// IVpnConfiguration - What a VpnClient needs to know to create its connection.
+	/// </summary>
+	public interface IVpnConfiguration
+	{
+		VpnConnectionType ConnectionType { get; }
+
+		VpnProtocolType Protocol { get; }
+	}
+}
