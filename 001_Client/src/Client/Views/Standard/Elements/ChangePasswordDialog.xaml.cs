@@ -27,5 +27,16 @@ namespace CyviNor.Client.Views.Standard.Elements
 		{
 			((IMainWindow)Application.Current?.MainWindow)?.DismissModalView();
 		}
+
+		// A PasswordBox cannot be bound: hand its passwords to the view model as they change.
+		private void OnPasswordChanged(object sender, RoutedEventArgs e)
+		{
+			if (DataContext is ViewModel.Element.ChangePasswordDialogViewModel viewModel)
+			{
+				viewModel.CurrentPassword = CurrentPasswordBox.Password;
+				viewModel.NewPassword = NewPasswordBox.Password;
+				viewModel.ConfirmPassword = ConfirmPasswordBox.Password;
+			}
+		}
 	}
 }
