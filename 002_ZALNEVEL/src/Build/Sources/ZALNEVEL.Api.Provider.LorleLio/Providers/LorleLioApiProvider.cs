@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using RestSharp;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using ZALNEVEL.Data.Entity;
 using ZALNEVEL.Utils;
 using ZALNEVEL.Resources;
@@ -15,9 +15,10 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
         public event EventHandler<LoginResponseEventArgs> LoginResponse;
         public event EventHandler<ServerListResponseEventArgs> ServerListResponse;
         public event EventHandler<AccessTokenRefreshedEventArgs> AccessTokenRefreshedResponse;
+        public event EventHandler<ChangePasswordResponseEventArgs> ChangePasswordResponse;
 
         private RestClient _RestClient = null;
-        private string _ApiBaseUrl = "https://www.vpnservice.example";
+        private string _ApiBaseUrl = ApiSettings.LorleLioApiBaseUrl;
 
         private Exception _Exception = null;
 
@@ -37,7 +38,7 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
         public async Task FetchServerList(Dictionary<string, object> RequestParameters) {
 
             RestRequest request = new RestRequest("serverlist.json", Method.GET);
-            request.JsonSerializer = new RestSharp.Serializers.JsonSerializer();
+            request.JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer();
 
             IRestResponse response = await _RestClient.ExecuteTaskAsync(request);
 
@@ -94,7 +95,7 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
         public async Task Login(Dictionary<string, object> RequestParameters) {
 
             RestRequest request = new RestRequest("customer/login", Method.POST);
-            request.JsonSerializer = new RestSharp.Serializers.JsonSerializer();
+            request.JsonSerializer = new RestSharp.Serialization.Json.JsonSerializer();
             request.AddJsonBody(RequestParameters);
 
             IRestResponse response = await _RestClient.ExecuteTaskAsync(request).ConfigureAwait(false);
@@ -112,6 +113,16 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
                 eventArgs.Exception = new ApiAuthenticationException(Strings.AUTHENTICATION_INVALID_CREDENTIALS);
                 this.OnLoginResponse(eventArgs);
             }
+        }
+
+        public Task RefreshAccessToken(Dictionary<string, object> RequestParameters) {
+            AccessTokenRefreshedResponse?.Invoke(this, new AccessTokenRefreshedEventArgs(new NotSupportedException()));
+            return Task.CompletedTask;
+        }
+
+        public Task ChangePassword(Dictionary<string, object> RequestParameters) {
+            ChangePasswordResponse?.Invoke(this, new ChangePasswordResponseEventArgs(new NotSupportedException()));
+            return Task.CompletedTask;
         }
 
         public Exception Exception {
