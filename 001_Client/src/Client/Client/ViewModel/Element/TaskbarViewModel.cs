@@ -56,9 +56,9 @@ namespace CyviNor.Client.ViewModel.Element {
 		public string IconSource {
 			get {
 				if ( IsVpnConnected ) {
-					return "pack://application:,,,/CyviNor;component/Resources/cyvinor-connected.ico";
+					return "pack://application:,,,/CyviNor.Client;component/Resources/cyvinor-connected.ico";
 				} else {
-					return "pack://application:,,,/CyviNor;component/Resources/cyvinor.ico";
+					return "pack://application:,,,/CyviNor.Client;component/Resources/cyvinor.ico";
 				}
 			}
 		}
