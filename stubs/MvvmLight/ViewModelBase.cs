@@ -1,0 +1,16 @@
+// Stand-in for MVVM Light's GalaSoft.MvvmLight.ViewModelBase (view-model base with a messenger).
+using GalaSoft.MvvmLight.Messaging;
+
+namespace GalaSoft.MvvmLight
+{
+    public abstract class ViewModelBase : ObservableObject
+    {
+        private IMessenger _messengerInstance;
+
+        protected IMessenger MessengerInstance
+        {
+            get => _messengerInstance ?? Messenger.Default;
+            set => _messengerInstance = value;
+        }
+    }
+}
