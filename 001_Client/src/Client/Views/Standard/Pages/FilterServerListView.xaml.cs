@@ -4,7 +4,6 @@ using CyviNor.Client.Views.Standard.Elements;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BatchedObservableCollection.WPF;
 using ZALNEVEL.Data.Entity;
 using GalaSoft.MvvmLight.Ioc;
 

@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 
-using BatchedObservableCollection.WPF;
 using ZALNEVEL;
 using ZALNEVEL.Data.Entity;
 using Bando = ZALNEVEL.Data.Entity.City;
