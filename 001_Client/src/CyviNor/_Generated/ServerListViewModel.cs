@@ -88,7 +88,7 @@ namespace CyviNor.Client.ViewModel.Element {
             this.refreshTimer.Interval = System.TimeSpan.FromMinutes(5D);
             this.refreshTimer.Tick += new System.EventHandler(this.OnRefreshTimerTick);
             this.refreshTimer.Start();
-            this.RaisePropertyChanged(CyviNor.oKtdFwESdHeKNMmkdL8.jipxfProAB());
+            this.RaisePropertyChanged(nameof(CanRefresh));
         }
         
         [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -115,7 +115,7 @@ namespace CyviNor.Client.ViewModel.Element {
                     return;
                 }
                 this.currentFilter = value;
-                this.RaisePropertyChanged(CyviNor.oKtdFwESdHeKNMmkdL8.JhGdfSpS5A1FU());
+                this.RaisePropertyChanged(nameof(CurrentFilter));
                 this.deferredRefresh?.Defer(TimeSpan.FromMilliseconds(250));
             }
         }
@@ -133,7 +133,7 @@ namespace CyviNor.Client.ViewModel.Element {
                     return;
                 }
                 this.currentSort = value;
-                this.RaisePropertyChanged(CyviNor.oKtdFwESdHeKNMmkdL8.Oh52CNDGJ3YLp());
+                this.RaisePropertyChanged(nameof(CurrentSort));
                 this.View.CustomSort = null;
                 this.View.CustomSort = this;
                 this.View.Refresh();
@@ -221,7 +221,7 @@ namespace CyviNor.Client.ViewModel.Element {
         private void OnRefreshTimerTick(object sender, System.EventArgs e) {
             this.refreshTimer.Stop();
             this.refreshTimer.IsEnabled = false;
-            this.RaisePropertyChanged(CyviNor.oKtdFwESdHeKNMmkdL8.jipxfProAB());
+            this.RaisePropertyChanged(nameof(CanRefresh));
         }
         
         [System.Diagnostics.DebuggerStepThroughAttribute()]

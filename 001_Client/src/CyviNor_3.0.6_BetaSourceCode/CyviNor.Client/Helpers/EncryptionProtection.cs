@@ -55,7 +55,7 @@ namespace EmbeddedAssemblies
                         RSACryptoServiceProvider.UseMachineKeyStore = true;
                         string assemblyName = GetShortName(fullName);
                         byte[] nameBytes = System.Text.Encoding.Unicode.GetBytes(assemblyName);
-                        string resourceName = bTVaP8BQm2A7GYqkBO.pLxPYmNMCu29gFoHR0.SfAQZMJtIZ(30826) + Convert.ToBase64String(bTVaP8BQm2A7GYqkBO.pLxPYmNMCu29gFoHR0.cpfQ4VHB35(nameBytes));
+                        string resourceName = "EmbeddedAssemblies." + Convert.ToBase64String(nameBytes);
                         using (Stream resourceStream = typeof(AssemblyResolver).Assembly.GetManifestResourceStream(resourceName))
                         {
                             if (resourceStream != null)
@@ -84,7 +84,7 @@ namespace EmbeddedAssemblies
                                     if (loadFromFile)
                                     {
                                         string tempDirectory = Path.Combine(Path.GetTempPath(), resourceName);
-                                        string filePath = Path.Combine(tempDirectory, assemblyName + bTVaP8BQm2A7GYqkBO.pLxPYmNMCu29gFoHR0.SfAQZMJtIZ(30858));
+                                        string filePath = Path.Combine(tempDirectory, assemblyName + ".dll");
                                         if(!File.Exists(filePath) || !extractedFiles.ContainsKey(filePath))
                                         {
                                             try

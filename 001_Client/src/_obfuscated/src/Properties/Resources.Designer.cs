@@ -49,5 +49,32 @@ namespace CyviNor.Client.Properties
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Connect.
+        /// </summary>
+        internal static string CONNECT_TEXT {
+            get {
+                return ResourceManager.GetString("CONNECT_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disconnect.
+        /// </summary>
+        internal static string DISCONNECT_TEXT {
+            get {
+                return ResourceManager.GetString("DISCONNECT_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to N/A.
+        /// </summary>
+        internal static string LABEL_NOT_AVAILABLE {
+            get {
+                return ResourceManager.GetString("LABEL_NOT_AVAILABLE", resourceCulture);
+            }
+        }
+        
     }
 }
