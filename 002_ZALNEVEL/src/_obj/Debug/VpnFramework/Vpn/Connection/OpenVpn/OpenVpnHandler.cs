@@ -234,7 +234,7 @@ namespace ZALNEVEL.Vpn.Connection.OpenVpn
 					if (!_OpenVpnProcess.HasExited)
 					{
 						_OpenVpnProcess.Kill();
-						_OpenVpnProcess.WaitForExit();
+						_OpenVpnProcess.WaitForExit(5000);
 						if (_OpenVpnBandwidthPollingTimer?.Enabled == true)
 						{
 							_OpenVpnBandwidthPollingTimer?.Stop();
