@@ -70,4 +70,30 @@ namespace CyviNor.Client
             ServerObject = server;
         }
     }
+
+    /// <summary>
+    /// Used when no city of the selected country can take a connection.
+    /// </summary>
+    public class BestCityNotFoundException : Exception
+    {
+        public Country Country { get; private set; }
+
+        public BestCityNotFoundException(Country country, String message) : base(message)
+        {
+            Country = country;
+        }
+    }
+
+    /// <summary>
+    /// Used when no server of the selected city can take a connection.
+    /// </summary>
+    public class BestServerNotFoundException : Exception
+    {
+        public City City { get; private set; }
+
+        public BestServerNotFoundException(City city, String message) : base(message)
+        {
+            City = city;
+        }
+    }
 }

@@ -7,6 +7,8 @@
 //   POST api/password  {accessToken, password, newPassword} -> 200 {} | 401 (and accounts.json is rewritten)
 //   POST customer/login {username, password}            -> {"result": "1"} or {"result": "0"}
 //   GET  serverlist.json                                -> {"server": [{country, city, hostname, capacity, net_ip}]}
+//   GET  ip                                             -> {"ip_address", "location": {"city", "country_long"}} of the caller,
+//                                                          located by data/locations.json (city false when unknown)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,7 +91,7 @@ namespace VpnAccountService
 					? JObject.Parse(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd())
 					: new JObject();
 				lock (_Sessions)
-					body = Route(request.HttpMethod, request.Url.AbsolutePath.Trim('/'), json, ref status);
+					body = Route(request.HttpMethod, request.Url.AbsolutePath.Trim('/'), json, ref status, request.RemoteEndPoint.Address);
 			}
 			catch (Exception)
 			{
@@ -109,7 +111,7 @@ namespace VpnAccountService
 			response.Close();
 		}
 
-		private string Route(string method, string path, JObject request, ref int status)
+		private string Route(string method, string path, JObject request, ref int status, IPAddress caller)
 		{
 			switch (method + " " + path)
 			{
@@ -155,6 +157,14 @@ namespace VpnAccountService
 									  ["capacity"] = server["Capacity"], ["net_ip"] = server["IPAddress"]
 								  };
 					return new JObject { ["server"] = new JArray(servers) }.ToString();
+
+				case "GET ip":
+					var location = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(DataFolder, "locations.json")))[caller.ToString()];
+					return new JObject
+					{
+						["ip_address"] = caller.ToString(),
+						["location"] = location ?? new JObject { ["city"] = false, ["country_long"] = null }
+					}.ToString();
 
 				default:
 					return Fail(404, ref status);
