@@ -12,6 +12,7 @@ using CyviNor.Tests.Zalnevel;
 using Xunit;
 using ZALNEVEL.Api;
 using ZALNEVEL.Data.Context;
+using ZALNEVEL.Data.Entity;
 
 namespace CyviNor.Tests.Services
 {
@@ -27,16 +28,25 @@ namespace CyviNor.Tests.Services
 			_users.Logout();
 		}
 
+		// The login page's order: authenticate, then load the user's server database (made from the template when missing).
+		private async Task<User> LogIn()
+		{
+			var user = await _users.Authenticate("demo", "demo-password");
+			JoinedServices.InstallContext();
+			await JoinedServices.Get<ServerProviderService>().ReadFromDb(user);
+			JoinedServices.InstallContext();
+			return user;
+		}
+
 		[SqliteFact]
 		public async Task Login_GivesTheUserWithTokens_AndWritesTheLastLoggedInUser()
 		{
-			var user = await _users.Authenticate("demo", "demo-password");
+			var user = await LogIn();
 
 			Assert.Same(user, _users.User);
 			Assert.Equal("demo-password", user.Password);
 			Assert.False(string.IsNullOrEmpty(user.AccessToken) || string.IsNullOrEmpty(user.RefreshToken));
 
-			JoinedServices.InstallContext();
 			await _users.WriteLastLoggedInUser();
 			JoinedServices.Tracking.Persist();
 			var saved = JoinedServices.Authentication;
@@ -87,10 +97,9 @@ namespace CyviNor.Tests.Services
 		[DesktopFact]
 		public async Task RefreshToken_TakesNewTokens_AndWritesThem()
 		{
-			var user = await _users.Authenticate("demo", "demo-password");
+			var user = await LogIn();
 			var oldAccessToken = user.AccessToken;
 
-			JoinedServices.InstallContext();
 			await _users.RefreshToken();
 
 			Assert.NotEqual(oldAccessToken, user.AccessToken);

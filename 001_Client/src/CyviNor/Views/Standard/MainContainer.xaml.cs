@@ -11,7 +11,6 @@ using CyviNor.Client.Services;
 using CyviNor.Client.Views.Standard.Pages;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
-using ZALNEVEL.Enumerations;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 

@@ -32,11 +32,11 @@ namespace CyviNor.Client.ViewModel.Page
             };
             _serverProviderService.PropertyChanged += (a, b) =>
             {
-                if (b.PropertyName == "SelectedCity")
+                if (b.PropertyName == "SelectedCountry")
                 {
                     RaisePropertyChanged("CityList");
                 }
-                if (b.PropertyName == "SelectedServer")
+                if (b.PropertyName == "SelectedCity")
                 {
                     RaisePropertyChanged("ServerList");
                 }
@@ -198,7 +198,7 @@ namespace CyviNor.Client.ViewModel.Page
                         {
                             return true;
                         }
-                        if (((DateTime.Now) - s.ScheduledMaintenanceDate).TotalHours > 1)
+                        if ((s.ScheduledMaintenanceDate - (DateTime.Now)).TotalHours > 1)
                         {
                             return true;
                         }
