@@ -1,5 +1,3 @@
-using System;
-
 namespace CyviNor.Utilities
 {
     public static class FormatUtilities
@@ -9,8 +7,14 @@ namespace CyviNor.Utilities
         /// <summary>A byte count in the largest unit that keeps it at 1 or more, e.g. "1.5 MB".</summary>
         public static string SizeSuffix(this ulong bytes)
         {
-            var unit = bytes == 0 ? 0 : (int)Math.Log(bytes, 1024);
-            var value = bytes / Math.Pow(1024, unit);
+            var unit = 0;
+            double value = bytes;
+            while (value >= 1024 && unit < SizeSuffixes.Length - 1)
+            {
+                value /= 1024;
+                unit++;
+            }
+
             return unit == 0 ? $"{bytes} {SizeSuffixes[0]}" : $"{value:0.0} {SizeSuffixes[unit]}";
         }
 
