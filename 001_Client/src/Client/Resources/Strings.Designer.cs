@@ -201,6 +201,13 @@ namespace CyviNor.Client.Resources {
             }
         }
         
+        public static string CHANGE_PASSWORD_DIALOG_PASSWORDS_DO_NOT_MATCH {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get {
+                return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_PASSWORDS_DO_NOT_MATCH", Culture);
+            }
+        }
+        
         public static string CHANGE_PASSWORD_DIALOG_SAVE_CHANGES {
             [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {

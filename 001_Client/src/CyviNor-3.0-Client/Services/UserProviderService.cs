@@ -358,6 +358,43 @@ namespace CyviNor.Client.Services
                                             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
+        public async Task ChangePassword(string currentPassword, string newPassword)
+        {
+            var response = new TaskCompletionSource<ChangePasswordResponseEventArgs>();
+            void EventHandler(object sender, ChangePasswordResponseEventArgs args) => response.TrySetResult(args);
+
+            _apiClient.ChangePasswordResponse += EventHandler;
+            try
+            {
+                await _apiClient.ChangePassword(new Dictionary<string, object>
+                                                {
+                                                    { ApiConstants.ARGUMENT_ACCESS_TOKEN, this.User.AccessToken },
+                                                    { ApiConstants.ARGUMENT_PASSWORD, currentPassword },
+                                                    { ApiConstants.ARGUMENT_NEW_PASSWORD, newPassword }
+                                                });
+                await Task.WhenAny(response.Task, Task.Delay(TimeSpan.FromSeconds(30)));
+            }
+            finally
+            {
+                _apiClient.ChangePasswordResponse -= EventHandler;
+            }
+
+            var responseArgs = response.Task.IsCompleted ? response.Task.Result : null;
+            if (responseArgs == null)
+            {
+                throw new ApiInvalidResponseException(Strings.EXCEPTION_API_NULL_RESPONSE);
+            }
+
+            if (responseArgs.Exception != null)
+            {
+                throw responseArgs.Exception;
+            }
+
+            this.User.Password = newPassword;
+            if (_authSettings.Password != null)
+                _authSettings.Password = newPassword;
+        }
+
         public Task WriteLastLoggedInUser()
         {
             return Task.Run(() =>

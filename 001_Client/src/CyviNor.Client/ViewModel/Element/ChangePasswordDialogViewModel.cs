@@ -1,10 +1,43 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
+using CyviNor.Client.Resources;
+using CyviNor.Client.Services;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 
 namespace CyviNor.Client.ViewModel.Element {
     public class ChangePasswordDialogViewModel : ViewModelBase {
+        private readonly UserProviderService _userProviderService;
+        private string _currentPassword;
+        private string _newPassword;
+        private string _confirmPassword;
+        private string _error;
+
+        #region Properties
+
+        public string CurrentPassword {
+            get => _currentPassword;
+            set { _currentPassword = value; RaisePropertyChanged(nameof(CurrentPassword)); }
+        }
+
+        public string NewPassword {
+            get => _newPassword;
+            set { _newPassword = value; RaisePropertyChanged(nameof(NewPassword)); }
+        }
+
+        public string ConfirmPassword {
+            get => _confirmPassword;
+            set { _confirmPassword = value; RaisePropertyChanged(nameof(ConfirmPassword)); }
+        }
+
+        public string Error {
+            get => _error;
+            set { _error = value; RaisePropertyChanged(nameof(Error)); }
+        }
+
+        #endregion
+
         #region Command Bindings
 
         public ICommand CloseModalCommand { get; internal set; }
@@ -14,7 +47,9 @@ namespace CyviNor.Client.ViewModel.Element {
 
         #region Constructor
 
-        public ChangePasswordDialogViewModel() {
+        public ChangePasswordDialogViewModel(UserProviderService userProviderService) {
+            _userProviderService = userProviderService;
+
             CloseModalCommand = new RelayCommand(() => {
                 ((Views.IMainWindow)Application.Current?.MainWindow)?.DismissModalView();
             });
@@ -26,8 +61,23 @@ namespace CyviNor.Client.ViewModel.Element {
 
         #region Helper Functions
 
-        private void ExecuteChangePasswordCommand() {
+        private async void ExecuteChangePasswordCommand() {
+            if (NewPassword != ConfirmPassword) {
+                Error = Strings.CHANGE_PASSWORD_DIALOG_PASSWORDS_DO_NOT_MATCH;
+                return;
+            }
 
+            try {
+                await _userProviderService.ChangePassword(CurrentPassword, NewPassword);
+            }
+            catch (Exception e) {
+                Error = e.Message;
+                return;
+            }
+
+            Error = string.Empty;
+            CurrentPassword = NewPassword = ConfirmPassword = null;
+            CloseModalCommand.Execute(null);
         }
 
         #endregion

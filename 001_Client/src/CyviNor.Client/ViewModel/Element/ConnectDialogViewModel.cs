@@ -113,7 +113,7 @@ namespace CyviNor.Client.ViewModel.Element {
         private void SetDialogMessage(object target) {
             if (target is ZALNEVEL.Data.Entity.Server) {
                 var server = (ZALNEVEL.Data.Entity.Server)target;
-                var scheduledmaintenancedate = server.ScheduledMaintenanceDate == DateTime.MinValue ? (TimeSpan?)null : DateTime.Now - server.ScheduledMaintenanceDate;
+                var scheduledmaintenancedate = server.ScheduledMaintenanceDate == DateTime.MinValue ? (TimeSpan?)null : server.ScheduledMaintenanceDate - DateTime.Now;
 
                 if (scheduledmaintenancedate != null && ((TimeSpan)scheduledmaintenancedate).Hours <= 6) {
                     DialogMessage = CyviNor.Client.Resources.Strings.MAINTENANCE_SOON_TEXT;
