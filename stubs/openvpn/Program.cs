@@ -1,6 +1,6 @@
 // Stand-in for OpenVPN's openvpn.exe, written from its caller ZALNEVEL's OpenVpnHandler: it reads the configuration file
 // it is given (as the only argument or after --config), asks for the username and password on stderr as OpenVPN does
-// for "auth-user-pass", checks them against the VPN account stand-in's accounts file, prints "Initialization Sequence
+// for "auth-user-pass", checks them against the VPN account stand-in's accounts file (an expired account is refused), prints "Initialization Sequence
 // Completed" or "AUTH_FAILED" on stdout, and runs until it is killed. It opens no tunnel.
 // The accounts file (a JSON array of objects with "Username" and "Password") is the file named by the environment
 // variable CYVINOR_ACCOUNTS_FILE, else accounts.json beside this program.
@@ -51,7 +51,7 @@ namespace OpenVpnStandIn
 				var password = Console.In.ReadLine();
 
 				var accounts = new JavaScriptSerializer().Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(accountsPath));
-				if (username == null || !accounts.Any(x => Field(x, "Username") == username && Field(x, "Password") == password))
+				if (username == null || !accounts.Any(x => Field(x, "Username") == username && Field(x, "Password") == password && !Expired(x)))
 				{
 					Console.WriteLine("AUTH: Received control message: AUTH_FAILED");
 					Thread.Sleep(Timeout.Infinite);
@@ -68,6 +68,12 @@ namespace OpenVpnStandIn
 		private static string Option(List<string> options, string name)
 		{
 			return options.Where(x => x.StartsWith(name + " ")).Select(x => x.Substring(name.Length + 1).Trim()).FirstOrDefault();
+		}
+
+		/// <summary>An account past its expiry date gets no tunnel.</summary>
+		private static bool Expired(Dictionary<string, object> account)
+		{
+			return DateTime.TryParse(Field(account, "AccountExpirationDate"), null, System.Globalization.DateTimeStyles.RoundtripKind, out var expiry) && expiry < DateTime.UtcNow;
 		}
 
 		private static string Field(Dictionary<string, object> account, string name)
