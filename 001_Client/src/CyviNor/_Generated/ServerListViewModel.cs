@@ -174,6 +174,7 @@ namespace CyviNor.Client.ViewModel.Element {
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this.view = value;
+                this.RaisePropertyChanged(nameof(View));
             }
         }
         
