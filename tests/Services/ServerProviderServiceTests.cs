@@ -23,12 +23,13 @@ namespace CyviNor.Tests.Services
 			JoinedServices.Join(standIn.Service.BaseUrl);
 		}
 
-		private static async Task<User> LogIn()
+		// Signs in at the stand-in (demo unless named) and gives the user with its tokens.
+		internal static async Task<User> LogIn(string username = "demo", string password = "demo-password")
 		{
 			var client = new ApiClient(ApiProviderType.CyviNorVpn);
 			User user = null;
 			client.LoginResponse += (sender, e) => user = e.User;
-			await client.Login(new Dictionary<string, object> { { ApiConstants.ARGUMENT_USERNAME, "demo" }, { ApiConstants.ARGUMENT_PASSWORD, "demo-password" } });
+			await client.Login(new Dictionary<string, object> { { ApiConstants.ARGUMENT_USERNAME, username }, { ApiConstants.ARGUMENT_PASSWORD, password } });
 			return user;
 		}
 
