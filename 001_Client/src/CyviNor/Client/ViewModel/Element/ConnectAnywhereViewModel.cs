@@ -216,6 +216,7 @@ namespace CyviNor.Client.ViewModel.Element
             switch (e.Status)
             {
                 case VpnConnectionStatus.Idle:
+                case VpnConnectionStatus.Disconnected:
                 case VpnConnectionStatus.Connected:
                     ButtonLabel = IsVpnConnected ? Strings.ON : Strings.OFF;
                     ButtonBackground = IsVpnConnected ? (SolidColorBrush)Application.Current.Resources["AccentLightDarkBlue"] : Brushes.Transparent;
