@@ -249,7 +249,7 @@ namespace CyviNor.Client
                 _mainWindow = new StandardWindow(startPageType);
             }
 
-            if (_options.HideToTaskBar && appSettings.AuthenticationSettings.Username != null &&
+            if ((_options.HideToTaskBar || _options.StartupArguments?.Contains(SettingsConstants.ApplicationStartupModeHide) == true) && appSettings.AuthenticationSettings.Username != null &&
                 appSettings.AuthenticationSettings.Password != null)
             {
                 _logger.Info(@"Command line switch is set to suppress startup notification window.");

@@ -17,5 +17,9 @@ namespace CyviNor.Client
 
         [Option("kirk", Default = false)]
         public bool StarDateLogging { get; set; }
+
+        // Positional arguments, among them the logon task's "startup-run" or "startup-hide" (SettingsProviderService).
+        [Value(0)]
+        public System.Collections.Generic.IEnumerable<string> StartupArguments { get; set; }
     }
 }
