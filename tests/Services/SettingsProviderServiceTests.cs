@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using CyviNor.Client.Data.Context;
 using CyviNor.Client.Data.Entity;
 using CyviNor.Client.Services;
@@ -6,6 +7,7 @@ using CyviNor.Client.Utils;
 using CyviNor.Tests.Api;
 using CyviNor.Tests.Zalnevel;
 using Xunit;
+using ZALNEVEL;
 using ZALNEVEL.Data.Context;
 using ZALNEVEL.Data.Entity;
 using static ZALNEVEL.Vpn.OpenVpnConfiguration;
@@ -46,6 +48,25 @@ namespace CyviNor.Tests.Services
 			finally
 			{
 				UserSettings.Default.Reset();
+			}
+		}
+
+		[Fact]
+		public void CustomDnsAddresses_ReachTheVpnFramework_OnlyThoseThatParse()
+		{
+			var saved = (_settings.PrimaryDns, _settings.SecondaryDns);
+			try
+			{
+				// The DNS type stays as it is: ThirdPartyDns would have a VPN connecting meanwhile (VpnClientTests) set this machine's DNS.
+				_settings.PrimaryDns = "127.0.0.53";
+				_settings.SecondaryDns = "not an address";
+
+				Assert.Equal(_settings.PreferredDnsServerType, VpnFrameworkConfiguration.Settings.PreferredDnsServerType);
+				Assert.Equal(new[] { IPAddress.Parse("127.0.0.53") }, VpnFrameworkConfiguration.Settings.GetCustomDnsAddressList());
+			}
+			finally
+			{
+				(_settings.PrimaryDns, _settings.SecondaryDns) = saved;
 			}
 		}
 

@@ -20,8 +20,8 @@ namespace CyviNor.Tests.ViewModels
 
 		public VpnProtocolType? ConnectionVpnProtocol => null;
 		public VpnConnectionType? ConnectionVpnType => null;
-		public VpnConnectionStatus ConnectionStatus => VpnConnectionStatus.Disconnected;
-		public Server ConnectedServer => null;
+		public VpnConnectionStatus ConnectionStatus { get; private set; } = VpnConnectionStatus.Disconnected;
+		public Server ConnectedServer { get; private set; }
 		public DateTime ConnectionStartTime => DateTime.MinValue;
 		public Exception LastConnectionException => null;
 		public VpnClient Client => null;
@@ -43,8 +43,15 @@ namespace CyviNor.Tests.ViewModels
 
 		public void RaiseInitiateError(Exception error) => VpnInitiateError?.Invoke(this, new ExceptionEventArgs(error));
 
-#pragma warning disable CS0067 // the view models subscribe; these tests do not raise them
+		/// <summary>Changes the status (and the connected server) and announces it, as VpnService does.</summary>
+		public void SetStatus(VpnConnectionStatus status, Server server = null)
+		{
+			(ConnectionStatus, ConnectedServer) = (status, server);
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ConnectionStatus)));
+		}
+
 		public event PropertyChangedEventHandler PropertyChanged;
+#pragma warning disable CS0067 // the view models subscribe; these tests do not raise them
 		public event EventHandler<BandwidthStatisticsEventArgs> BandwidthChanged;
 		public event EventHandler<ConnectionStatusEventArgs> VpnStatusChanged;
 		public event EventHandler<EventArgs> VpnConnected;
