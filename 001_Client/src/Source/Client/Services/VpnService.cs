@@ -89,9 +89,9 @@ namespace CyviNor.Client.Services {
 					Messenger.Default.Send(new NotifyUserMessage(Strings.POPUP_HIGH_LOAD));
 				} else if ((ConnectedServer?.ScheduledMaintenanceDate != DateTime.MinValue) && (ConnectedServer?.ScheduledMaintenanceDate != null)) {
 					TimeSpan timeBeforeMaint = ConnectedServer.ScheduledMaintenanceDate - DateTime.Now;
-					if (timeBeforeMaint.Hours <= 1) {
+					if (timeBeforeMaint.TotalHours <= 1) {
 						Messenger.Default.Send(new NotifyUserMessage(string.Format(Strings.POPUP_MAINT_MIN, timeBeforeMaint.Minutes)));
-					} else if (timeBeforeMaint.Hours <= 6) {
+					} else if (timeBeforeMaint.TotalHours <= 6) {
 						Messenger.Default.Send(new NotifyUserMessage(string.Format(Strings.POPUP_MAINT, timeBeforeMaint.Hours)));
 					}
 				}
@@ -292,7 +292,7 @@ namespace CyviNor.Client.Services {
 				timeBeforeMaint = Server.ScheduledMaintenanceDate - DateTime.Now;
 			}
 
-			if (timeBeforeMaint?.Hours <= 6) {
+			if (timeBeforeMaint?.TotalHours <= 6) {
 				_log.Warn("Server {0} has scheduled maintenance", configuration.Server.Name);
 				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>().SetTarget(configuration);
 				((IMainWindow)Application.Current?.MainWindow)?.DisplayModalView(ModalPresenter.GetConnectDialog());
