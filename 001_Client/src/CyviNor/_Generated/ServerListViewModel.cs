@@ -94,7 +94,7 @@ namespace CyviNor.Client.ViewModel.Element {
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnDataRefreshed(object sender, System.EventArgs e) {
-              this.View = CollectionViewSource.GetDefaultView(this.serverProviderService.Countries.SelectMany(x => x.Cities.Where(c => c.Servers.All(s => !s.IsHidden))).ToList()) as ListCollectionView;
+              this.View = CollectionViewSource.GetDefaultView(this.serverProviderService.Countries.SelectMany(x => x.Cities.Where(c => !c.IsHidden)).ToList()) as ListCollectionView;
             if ((this.View != null)) {
                   this.View.Filter = this.FilterCity;
                 this.View.CustomSort = this;
