@@ -1,5 +1,6 @@
 #region Using Directives
 
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -50,9 +51,17 @@ namespace ZALNEVEL.Network.Drivers
 			TapInstall($"remove {_HardwareId}");
 		}
 
+		/// <returns>The tool's exit code; -1 when it cannot be started (e.g. the driver folder lacks it).</returns>
 		private int TapInstall(string arguments)
 		{
-			return WindowsCommand.Run(Path.Combine(_DriverDirectory, TAP_INSTALL_FILE_NAME), arguments);
+			try
+			{
+				return WindowsCommand.Run(Path.Combine(_DriverDirectory, TAP_INSTALL_FILE_NAME), arguments);
+			}
+			catch (Win32Exception)
+			{
+				return -1;
+			}
 		}
 	}
 }
