@@ -269,7 +269,7 @@ namespace CyviNor.Client
             try
             {
                 _updater =
-                    new Sparkle(Strings.UPDATE_APPCAST_URL, null, Debugger.IsAttached, @"CyviNor", OnAppCastItemFound);
+                    new Sparkle(Configuration.ApplicationSettings.Instance.UpdateAppCastUrl, null, Debugger.IsAttached, @"CyviNor", OnAppCastItemFound);
 
                 _updater.StartLoop(true, true);
             }

@@ -22,6 +22,9 @@ namespace CyviNor.Client.Configuration
         /// <summary>The page NetworkConnectivityService opens to see whether the internet is reachable.</summary>
         public string ConnectivityProbeUrl { get; set; } = Read(nameof(ConnectivityProbeUrl), "http://www.google.com");
 
+        /// <summary>The app-cast feed the updater reads (App.OnStartup).</summary>
+        public string UpdateAppCastUrl { get; set; } = Read(nameof(UpdateAppCastUrl), Strings.UPDATE_APPCAST_URL);
+
         /// <summary>The domain under which each city's ping host (its prefix) is named.</summary>
         public string PingDomain { get; set; } = Read(nameof(PingDomain), ".cyvinor.com");
 
