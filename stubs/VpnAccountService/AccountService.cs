@@ -9,6 +9,7 @@
 //   GET  serverlist.json                                -> {"server": [{country, city, hostname, capacity, net_ip}]}
 //   GET  ip                                             -> {"ip_address", "location": {"city", "country_long"}} of the caller,
 //                                                          located by data/locations.json (city false when unknown)
+//   GET  appcast.xml                                    -> data/appcast.xml, the update feed (NetSparkle's RSS)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -165,6 +166,9 @@ namespace VpnAccountService
 						["ip_address"] = caller.ToString(),
 						["location"] = location ?? new JObject { ["city"] = false, ["country_long"] = null }
 					}.ToString();
+
+				case "GET appcast.xml":
+					return File.ReadAllText(Path.Combine(DataFolder, "appcast.xml"));
 
 				default:
 					return Fail(404, ref status);
