@@ -51,6 +51,9 @@ namespace CyviNor.Tests.Services
 				var germany = countries.Single(x => (string)x["CountryCode"] == "DE");
 				var unitedStates = countries.Single(x => (string)x["CountryCode"] == "US");
 				germany["Cities"][0]["Servers"][0]["Capacity"] = 80;                                     // changed
+				var frankfurt09 = (JObject)germany["Cities"][0]["Servers"][0].DeepClone();               // added to a known city
+				frankfurt09["Name"] = "de-fra-09";
+				((JArray)germany["Cities"][0]["Servers"]).Add(frankfurt09);
 				var newYork02 = unitedStates["Cities"][0]["Servers"][1];
 				newYork02["Capacity"] = 100;                                                              // full and offline:
 				newYork02["IsOnline"] = false;                                                            // hidden
@@ -72,6 +75,7 @@ namespace CyviNor.Tests.Services
 				Assert.True(servers.Countries.Single(x => x.CountryCode == "NL").IsHidden);
 				Assert.Equal(80, frankfurt01.Capacity);
 				Assert.Same(frankfurt01, servers.Countries.Single(x => x.CountryCode == "DE").Cities[0].Servers[0]);
+				Assert.Same(frankfurt01.City, frankfurt01.City.Servers.Single(x => x.Name == "de-fra-09").City);
 				var us = servers.Countries.Single(x => x.CountryCode == "US");
 				Assert.Equal(new[] { "us-nyc" }, us.Cities.Select(x => x.Prefix));
 				Assert.Equal(new[] { false, true }, us.Cities[0].Servers.Select(x => x.IsHidden));

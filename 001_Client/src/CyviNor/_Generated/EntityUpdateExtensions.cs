@@ -39,6 +39,7 @@ namespace CyviNor.Client.Utils {
                     existingConfiguration.Merge(configuration);
                 }
                 else {
+                    configuration.Server = server;
                     server.ServerConfigurations.Add(configuration);
                 }
             }
@@ -60,6 +61,7 @@ namespace CyviNor.Client.Utils {
                     existingServer.Merge(server);
                 }
                 else {
+                    server.City = city;
                     city.Servers.Add(server);
                 }
             }
@@ -82,6 +84,7 @@ namespace CyviNor.Client.Utils {
                     existingCity.Merge(city);
                 }
                 else {
+                    city.Country = country;
                     country.Cities.Add(city);
                 }
             }
