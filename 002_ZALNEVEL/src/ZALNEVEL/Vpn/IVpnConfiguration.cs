@@ -1,12 +1,10 @@
 namespace ZALNEVEL.Vpn
 {
 	/// <summary>
-	/// IVpnConfiguration - What a VpnClient needs to know to create its connection.
+	/// IVpnConfiguration - What a VpnClient is created from: an OpenVpnConfiguration or a RasConfiguration, each of which
+	/// chooses the connection that VpnClient drives.
 	/// </summary>
 	public interface IVpnConfiguration
 	{
-		VpnConnectionType ConnectionType { get; }
-
-		VpnProtocolType Protocol { get; }
 	}
 }

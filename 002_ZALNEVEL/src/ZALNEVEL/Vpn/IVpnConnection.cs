@@ -16,18 +16,6 @@ namespace ZALNEVEL.Vpn
 
 		event EventHandler<BandwidthStatisticsEventArgs> BandwidthStatisticsChanged;
 
-		bool Connected { get; }
-
-		VpnConnectionStatus Status { get; }
-
-		ulong TotalBytesTransmitted { get; }
-
-		ulong TotalBytesReceived { get; }
-
-		VpnConnectionType ConnectionType { get; }
-
-		VpnProtocolType Protocol { get; }
-
 		Task Connect();
 
 		void Disconnect();

@@ -16,15 +16,12 @@ namespace ZALNEVEL.Vpn
 		{
 			Credentials = new NetworkCredential(User.Username, User.Password);
 			ServerAddress = Server.IPAddress;
-			Protocol = ServerConfiguration.Protocol;
 			this.PhoneBookName = PhoneBookName;
 			this.EntryName = EntryName;
 			this.ConnectionType = ConnectionType;
 		}
 
 		public VpnConnectionType ConnectionType { get; }
-
-		public VpnProtocolType Protocol { get; }
 
 		public NetworkCredential Credentials { get; }
 

@@ -33,18 +33,6 @@ namespace ZALNEVEL.Vpn.Connection.Ras
 			_PollingTimer.Elapsed += (sender, e) => Poll();
 		}
 
-		public bool Connected => _Status == VpnConnectionStatus.Connected;
-
-		public VpnConnectionStatus Status => _Status;
-
-		public ulong TotalBytesTransmitted { get; private set; }
-
-		public ulong TotalBytesReceived { get; private set; }
-
-		public VpnConnectionType ConnectionType => _Configuration.ConnectionType;
-
-		public VpnProtocolType Protocol => _Configuration.Protocol;
-
 		public Task Connect()
 		{
 			return Task.Run(() =>
@@ -123,9 +111,7 @@ namespace ZALNEVEL.Vpn.Connection.Ras
 			var statistics = new RAS_STATS { dwSize = Marshal.SizeOf(typeof(RAS_STATS)) };
 			if (RasGetConnectionStatistics(handle, ref statistics) == 0)
 			{
-				TotalBytesTransmitted = statistics.dwBytesXmited;
-				TotalBytesReceived = statistics.dwBytesRcved;
-				BandwidthStatisticsChanged?.Invoke(this, new BandwidthStatisticsEventArgs(TotalBytesTransmitted, TotalBytesReceived));
+				BandwidthStatisticsChanged?.Invoke(this, new BandwidthStatisticsEventArgs(statistics.dwBytesXmited, statistics.dwBytesRcved));
 			}
 		}
 
