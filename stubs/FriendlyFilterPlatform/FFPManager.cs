@@ -15,8 +15,6 @@ namespace FriendlyFilterPlatform
 
         public FFPManager(string providerName, string description, string providerGuid)
         {
-            ProviderName = providerName;
-            Description = description;
             lock (Engines)
             {
                 if (!Engines.TryGetValue(providerGuid, out _engine))
@@ -24,15 +22,6 @@ namespace FriendlyFilterPlatform
                     Engines[providerGuid] = _engine = new Engine();
                 }
             }
-        }
-
-        public string ProviderName { get; }
-
-        public string Description { get; }
-
-        public bool EngineInstalled
-        {
-            get { lock (_engine) return _engine.Installed; }
         }
 
         // A copy of the filters now installed.

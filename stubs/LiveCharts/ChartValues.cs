@@ -1,6 +1,5 @@
-// Stand-in for LiveCharts 0.9's LiveCharts.ChartValues<T> (the observable values a series plots) and LiveCharts.Charting (global mappers).
-using System;
-using System.Collections.Generic;
+// Stand-in for LiveCharts 0.9's LiveCharts.ChartValues<T> (the observable values a series plots) and LiveCharts.Charting
+// (global mappers; the stand-in's charts plot nothing, so it keeps none).
 using System.Collections.ObjectModel;
 
 namespace LiveCharts
@@ -11,15 +10,8 @@ namespace LiveCharts
 
     public static class Charting
     {
-        private static readonly Dictionary<Type, object> Configurations = new Dictionary<Type, object>();
-
-        // Sets the mapper used for every series whose values are of type T.
         public static void For<T>(object config)
         {
-            lock (Configurations)
-            {
-                Configurations[typeof(T)] = config;
-            }
         }
     }
 }

@@ -5,12 +5,6 @@ namespace GalaSoft.MvvmLight
 {
     public abstract class ViewModelBase : ObservableObject
     {
-        private IMessenger _messengerInstance;
-
-        protected IMessenger MessengerInstance
-        {
-            get => _messengerInstance ?? Messenger.Default;
-            set => _messengerInstance = value;
-        }
+        protected IMessenger MessengerInstance => Messenger.Default;
     }
 }

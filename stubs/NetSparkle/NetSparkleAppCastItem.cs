@@ -7,8 +7,6 @@ namespace AppLimit.NetSparkle
 
         public string Version { get; set; }
 
-        public string Title { get; set; }
-
         public string Description { get; set; }
 
         public string ReleaseNotesLink { get; set; }

@@ -1,5 +1,5 @@
 // Stand-in for NetSparkle's AppLimit.NetSparkle.Sparkle (the customised fork the client calls): reads the app-cast
-// (RSS with Sparkle's xmlns "http://www.andymatuschak.org/xml-namespaces/sparkle": <item> with <title>, <description>,
+// (RSS with Sparkle's xmlns "http://www.andymatuschak.org/xml-namespaces/sparkle": <item> with <description>,
 // <sparkle:releaseNotesLink> and <enclosure url=".." sparkle:version=".."/>) at its URL and calls back with the newest
 // item when it is newer than the running version; InstallUpdate downloads the enclosure and starts it.
 using System;
@@ -141,7 +141,6 @@ namespace AppLimit.NetSparkle
             {
                 AppVersionInstalled = installed.ToString(),
                 Version = (string)enclosure?.Attribute(SparkleNs + "version") ?? (string)item.Element(SparkleNs + "version"),
-                Title = (string)item.Element("title"),
                 Description = (string)item.Element("description"),
                 ReleaseNotesLink = (string)item.Element(SparkleNs + "releaseNotesLink"),
                 DownloadLink = (string)enclosure?.Attribute("url")

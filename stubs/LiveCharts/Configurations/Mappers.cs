@@ -1,4 +1,5 @@
-// Stand-in for LiveCharts 0.9's LiveCharts.Configurations.Mappers and CartesianMapper<T> (how a value maps to chart x/y).
+// Stand-in for LiveCharts 0.9's LiveCharts.Configurations.Mappers and CartesianMapper<T> (how a value maps to chart x/y;
+// the stand-in's charts plot nothing, so the mapper keeps nothing).
 using System;
 
 namespace LiveCharts.Configurations
@@ -10,20 +11,8 @@ namespace LiveCharts.Configurations
 
     public class CartesianMapper<T>
     {
-        public Func<T, double> XFunc { get; private set; }
+        public CartesianMapper<T> X(Func<T, double> x) => this;
 
-        public Func<T, double> YFunc { get; private set; }
-
-        public CartesianMapper<T> X(Func<T, double> x)
-        {
-            XFunc = x;
-            return this;
-        }
-
-        public CartesianMapper<T> Y(Func<T, double> y)
-        {
-            YFunc = y;
-            return this;
-        }
+        public CartesianMapper<T> Y(Func<T, double> y) => this;
     }
 }

@@ -48,17 +48,8 @@ namespace LiveCharts.Wpf
     public class LineSeries : FrameworkElement
     {
         public static readonly DependencyProperty ValuesProperty = DependencyProperty.Register(nameof(Values), typeof(object), typeof(LineSeries));
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(nameof(Title), typeof(string), typeof(LineSeries));
-        public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register(nameof(Stroke), typeof(Brush), typeof(LineSeries));
-        public static readonly DependencyProperty FillProperty = DependencyProperty.Register(nameof(Fill), typeof(Brush), typeof(LineSeries));
 
         public object Values { get => GetValue(ValuesProperty); set => SetValue(ValuesProperty, value); }
-
-        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-
-        public Brush Stroke { get => (Brush)GetValue(StrokeProperty); set => SetValue(StrokeProperty, value); }
-
-        public Brush Fill { get => (Brush)GetValue(FillProperty); set => SetValue(FillProperty, value); }
     }
 
     public class Axis : FrameworkElement

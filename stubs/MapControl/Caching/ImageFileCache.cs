@@ -1,18 +1,10 @@
-// Stand-in for XAML Map Control's MapControl.Caching.ImageFileCache (a named tile-image cache in a folder).
-using System.IO;
-
+// Stand-in for XAML Map Control's MapControl.Caching.ImageFileCache (a named tile-image cache in a folder; this stand-in loads no tiles, so it caches none).
 namespace MapControl.Caching
 {
     public class ImageFileCache
     {
         public ImageFileCache(string name, string directory)
         {
-            Name = name;
-            Directory = Path.Combine(directory, name);
         }
-
-        public string Name { get; }
-
-        public string Directory { get; }
     }
 }
