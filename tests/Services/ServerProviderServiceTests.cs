@@ -33,6 +33,28 @@ namespace CyviNor.Tests.Services
 			return user;
 		}
 
+		private static Country Country(string code, params int?[] pings)
+		{
+			var country = new Country { CountryCode = code, Name = code };
+			foreach (var ping in pings)
+				country.Cities.Add(new City { Prefix = code + ping, CountryCountryCode = code, Country = country, PingResponseTime = ping });
+			return country;
+		}
+
+		[Fact]
+		public void SortCountriesByPing_PutsTheCountryWithTheFastestCityFirst_AndCountsPingsOf1msOrLessAsInvalid()
+		{
+			var servers = new ServerProviderService(JoinedServices.Get<NetworkConnectivityService>());
+			servers.Countries.Add(Country("AA", 1));
+			servers.Countries.Add(Country("BB", 90, 40));
+			servers.Countries.Add(Country("CC", null, 25));
+			servers.Countries.Add(Country("DD"));
+
+			servers.SortCountriesByPing();
+
+			Assert.Equal(new[] { "CC", "BB" }, servers.Countries.Take(2).Select(x => x.CountryCode));
+		}
+
 		[Fact]
 		public async Task RefreshFromApi_MergesTheServerList_AddedChangedHiddenAndRemoved()
 		{

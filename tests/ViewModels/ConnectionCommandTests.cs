@@ -41,6 +41,18 @@ namespace CyviNor.Tests.ViewModels
 		}
 
 		[Fact]
+		public void ConnectDialog_DoesNotWarnOfMaintenanceMoreThanSixHoursAway()
+		{
+			var server = TestData.Country().Cities[0].Servers[0];
+			server.ScheduledMaintenanceDate = DateTime.Now.AddHours(27.5);
+			var dialog = new ConnectDialogViewModel();
+
+			dialog.SetTarget(server);
+
+			Assert.Equal(string.Format(Strings.CONNECT_DIALOG_TEXT, "Frankfurt, Germany"), dialog.DialogMessage);
+		}
+
+		[Fact]
 		public async Task Disconnect_AsksTheVpnService_AndCannotRunAgainUntilItIsDone()
 		{
 			var disconnect = new DisconnectCommand(_vpn);

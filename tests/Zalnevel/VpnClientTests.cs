@@ -47,6 +47,8 @@ namespace CyviNor.Tests.Zalnevel
 			return await task;
 		}
 
+		private int OpenVpnPid() => int.Parse(Regex.Match(File.ReadAllText(Path.Combine(_directory, "openvpn.log")), @"pid (\d+)").Groups[1].Value);
+
 		private static bool Running(int pid)
 		{
 			try { return !Process.GetProcessById(pid).HasExited; }
@@ -61,13 +63,32 @@ namespace CyviNor.Tests.Zalnevel
 				var connected = Next(h => client.Connected += h);
 				client.Connect();
 				Assert.Null((await Within(connected)).Exception);
-				var pid = int.Parse(Regex.Match(File.ReadAllText(Path.Combine(_directory, "openvpn.log")), @"pid (\d+)").Groups[1].Value);
+				var pid = OpenVpnPid();
 				Assert.True(Running(pid));
 
 				var disconnected = Next(h => client.Disconnected += h);
 				client.Disconnect();
 				await Within(disconnected);
 				Assert.False(Running(pid));
+			}
+		}
+
+		[Fact]
+		public async Task OpenVpnEndingWhileConnected_IsReportedAsDisconnectedWithoutAnError()
+		{
+			// What VpnService's automatic reconnect (or, without it, its connection error) starts from.
+			using (var client = Client("secret"))
+			{
+				var connected = Next(h => client.Connected += h);
+				var ended = Next(h => { client.Disconnected += h; client.Error += h; });
+				client.Connect();
+				await Within(connected);
+
+				Process.GetProcessById(OpenVpnPid()).Kill();
+
+				var end = await Within(ended);
+				Assert.Equal(VpnConnectionStatus.Disconnected, end.Status);
+				Assert.Null(end.Exception);
 			}
 		}
 
