@@ -32,14 +32,19 @@ namespace CyviNor.Tests.Api
 			if (serversJson != null)
 				File.WriteAllText(Path.Combine(folder, "servers.json"), serversJson);
 
+			var service = new AccountService(FreePort(), folder);
+			service.Start();
+			return service;
+		}
+
+		/// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+		public static int FreePort()
+		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-
-			var service = new AccountService(port, folder);
-			service.Start();
-			return service;
+			return port;
 		}
 
 		public void Dispose() => Service.Stop();

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using CyviNor.Client;
 using CyviNor.Client.Services;
@@ -79,13 +77,8 @@ namespace CyviNor.Tests.Services
 		[SqliteFact]
 		public async Task WhenTheServiceAnswersNothing_TheLoginIsLetThrough_AsWritten()
 		{
-			// No service listens on this port.
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
 			var standInUrl = ApiSettings.CyviNorVpnApiBaseUrl;
-			ApiSettings.CyviNorVpnApiBaseUrl = "http://127.0.0.1:" + port + "/";
+			ApiSettings.CyviNorVpnApiBaseUrl = "http://127.0.0.1:" + AccountServiceFixture.FreePort() + "/";
 			var users = new UserProviderService();
 			ApiSettings.CyviNorVpnApiBaseUrl = standInUrl;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyviNor.Client.Resources;
 using CyviNor.Client.Services;
@@ -8,8 +7,6 @@ using CyviNor.Tests.Api;
 using CyviNor.Tests.Services;
 using GalaSoft.MvvmLight.Command;
 using Xunit;
-using ZALNEVEL.Api;
-using ZALNEVEL.Data.Entity;
 
 namespace CyviNor.Tests.ViewModels
 {
@@ -29,10 +26,7 @@ namespace CyviNor.Tests.ViewModels
 		// Signs "expired" in at the stand-in (the account no other test uses) and gives the user service its session.
 		private async Task LogIn(string password)
 		{
-			var client = new ApiClient(ApiProviderType.CyviNorVpn);
-			User user = null;
-			client.LoginResponse += (sender, e) => user = e.User;
-			await client.Login(new Dictionary<string, object> { { ApiConstants.ARGUMENT_USERNAME, "expired" }, { ApiConstants.ARGUMENT_PASSWORD, password } });
+			var user = await ServerProviderServiceTests.LogIn("expired", password);
 			_users.Logout();
 			_users.User = user;
 		}
