@@ -9,27 +9,16 @@ using GalaSoft.MvvmLight.Command;
 namespace CyviNor.Client.ViewModel.Element {
     public class ChangePasswordDialogViewModel : ViewModelBase {
         private readonly UserProviderService _userProviderService;
-        private string _currentPassword;
-        private string _newPassword;
-        private string _confirmPassword;
         private string _error;
 
         #region Properties
 
-        public string CurrentPassword {
-            get => _currentPassword;
-            set { _currentPassword = value; RaisePropertyChanged(nameof(CurrentPassword)); }
-        }
+        // Handed over by the dialog's password boxes (a PasswordBox cannot be bound), so nothing listens for changes.
+        public string CurrentPassword { get; set; }
 
-        public string NewPassword {
-            get => _newPassword;
-            set { _newPassword = value; RaisePropertyChanged(nameof(NewPassword)); }
-        }
+        public string NewPassword { get; set; }
 
-        public string ConfirmPassword {
-            get => _confirmPassword;
-            set { _confirmPassword = value; RaisePropertyChanged(nameof(ConfirmPassword)); }
-        }
+        public string ConfirmPassword { get; set; }
 
         public string Error {
             get => _error;
