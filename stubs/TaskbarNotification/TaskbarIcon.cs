@@ -1,7 +1,7 @@
-// Plain stand-in for Hardcodet NotifyIcon for WPF's Hardcodet.Wpf.TaskbarNotification.TaskbarIcon (the tray icon): it holds
-// the icon, tooltip and context menu a tray view binds, but puts nothing in the notification area and shows no balloon tip.
-using System.Windows;
-using System.Windows.Media;
+// Thin adapter for Hardcodet NotifyIcon for WPF's Hardcodet.Wpf.TaskbarNotification.TaskbarIcon (the tray icon), over
+// H.NotifyIcon.Wpf's TaskbarIcon: IconSource, ToolTipText and ContextMenu come from it; the icon is created as soon as
+// the view is built (as Hardcodet does), and ShowBalloonTip shows its notification.
+using H.NotifyIcon.Core;
 
 namespace Hardcodet.Wpf.TaskbarNotification
 {
@@ -13,17 +13,16 @@ namespace Hardcodet.Wpf.TaskbarNotification
         Error
     }
 
-    public class TaskbarIcon : FrameworkElement
+    public class TaskbarIcon : H.NotifyIcon.TaskbarIcon
     {
-        public static readonly DependencyProperty IconSourceProperty = DependencyProperty.Register(nameof(IconSource), typeof(ImageSource), typeof(TaskbarIcon));
-        public static readonly DependencyProperty ToolTipTextProperty = DependencyProperty.Register(nameof(ToolTipText), typeof(string), typeof(TaskbarIcon));
-
-        public ImageSource IconSource { get => (ImageSource)GetValue(IconSourceProperty); set => SetValue(IconSourceProperty, value); }
-
-        public string ToolTipText { get => (string)GetValue(ToolTipTextProperty); set => SetValue(ToolTipTextProperty, value); }
+        public TaskbarIcon()
+        {
+            ForceCreate(false);
+        }
 
         public void ShowBalloonTip(string title, string message, BalloonIcon symbol)
         {
+            ShowNotification(title, message, (NotificationIcon)symbol);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyviNor.Client.Command;
 using CyviNor.Client.Resources;
@@ -53,18 +54,20 @@ namespace CyviNor.Tests.ViewModels
 		}
 
 		[Fact]
-		public async Task Disconnect_AsksTheVpnService_AndCannotRunAgainUntilItIsDone()
+		public async Task Disconnect_AsksTheVpnService_AndCannotRunAgainUntilItIsDone_ThenSaysItCan()
 		{
 			var disconnect = new DisconnectCommand(_vpn);
+			var announced = new List<bool>();
+			disconnect.CanExecuteChanged += (sender, e) => announced.Add(disconnect.CanExecute(null));
 
 			disconnect.Execute(null);
 			Assert.Equal(1, _vpn.Disconnects);
 			Assert.False(disconnect.CanExecute(null));
 
 			_vpn.Disconnecting.SetResult(true);
-			for (var i = 0; i < 100 && !disconnect.CanExecute(null); i++)
+			for (var i = 0; i < 100 && announced.Count < 2; i++)
 				await Task.Delay(10);
-			Assert.True(disconnect.CanExecute(null));
+			Assert.Equal(new[] { false, true }, announced);
 		}
 
 		[Fact]

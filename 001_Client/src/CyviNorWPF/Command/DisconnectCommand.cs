@@ -39,6 +39,7 @@ namespace CyviNor.Client.Command
             log.Info("Disconnect on-demand requested by user.");
             await vpnService.DisconnectConnection();
             canExecuteCommand = true;
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
     }
