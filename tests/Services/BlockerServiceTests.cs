@@ -4,8 +4,11 @@ using System.Net.Sockets;
 using CyviNor.Client;
 using CyviNor.Client.Services;
 using CyviNor.Tests.Api;
+using CyviNor.Tests.ViewModels;
+using CyviNor.Tests.Zalnevel;
 using FriendlyFilterPlatform;
 using Xunit;
+using ZALNEVEL.Vpn;
 
 namespace CyviNor.Tests.Services
 {
@@ -51,6 +54,27 @@ namespace CyviNor.Tests.Services
 			Assert.False(_blocker.KillSwitchEnabled);
 			Assert.Null(Filter("Deny All Other IPv4 Traffic"));
 			Assert.Null(Filter("Allow CyviNor Connection Traffic"));
+		}
+
+		[Fact]
+		public void UnderTheKillSwitch_ConnectingAllowsTheServersAddress()
+		{
+			var vpn = new RecordingVpnService();
+			new FFPBlockerService(vpn, _settings, JoinedServices.Get<UserProviderService>());
+			var server = TestData.Country().Cities[0].Servers[1];
+			try
+			{
+				_settings.KillSwitch = true;
+				vpn.SetStatus(VpnConnectionStatus.InitiatingVpn, server);
+				JoinedServices.Ui.Pump();
+
+				Assert.Equal(FilterAction.Allow, Filter("VPN Connection - 127.0.0.2").Action);
+				Assert.Equal("ipv4-destination 127.0.0.2/255.255.255.255", Filter("VPN Connection - 127.0.0.2").Conditions.Single());
+			}
+			finally
+			{
+				_settings.KillSwitch = false;
+			}
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using CyviNor.Client.Configuration;
@@ -24,6 +25,9 @@ namespace CyviNor.Tests.Services
 
 		public static TrackingConfiguration Tracking { get; private set; }
 
+		/// <summary>The UI thread's context that Execute posts to (App.OnStartup initializes it): here it holds the work until a test pumps it.</summary>
+		public static readonly UiContext Ui = new UiContext();
+
 		/// <summary>The services continue on the caller's SynchronizationContext (the UI's in the program): call before them.</summary>
 		public static void InstallContext() => SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 
@@ -41,6 +45,10 @@ namespace CyviNor.Tests.Services
 				ApplicationSettings.Instance.ConnectivityProbeUrl = standInUrl;
 				ApplicationSettings.Instance.ConnectivityPingAddress = "127.0.0.1";
 				ApplicationSettings.Instance.PingDomain = ".localhost";
+
+				SynchronizationContext.SetSynchronizationContext(Ui);
+				Execute.InitializeWithCurrentContext();
+				InstallContext();
 
 				// App.OnStartup, from the state tracker to the blocker.
 				var stateTracker = new StateTracker { StoreFactory = new JsonFileStoreFactory(SettingsUtil.ApplicationDataDirectory) };
@@ -65,5 +73,19 @@ namespace CyviNor.Tests.Services
 		public static T Get<T>() => SimpleIoc.Default.GetInstance<T>();
 
 		public static AuthenticationSettings Authentication => Get<AuthenticationSettings>();
+	}
+
+	internal sealed class UiContext : SynchronizationContext
+	{
+		private readonly ConcurrentQueue<(SendOrPostCallback Work, object State)> _posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+		public override void Post(SendOrPostCallback work, object state) => _posted.Enqueue((work, state));
+
+		/// <summary>Runs what was posted, in order, as the UI thread's message loop does.</summary>
+		public void Pump()
+		{
+			while (_posted.TryDequeue(out var posted))
+				posted.Work(posted.State);
+		}
 	}
 }

@@ -39,9 +39,14 @@ namespace CyviNor.Tests.Services
 			var monitor = JoinedServices.Get<IBandwidthMonitorService>();
 			var reports = new List<BandwidthChangedEventArgs>();
 			monitor.BandwidthChanged += (sender, e) => reports.Add(e);
-			// The VPN client's statistics as the connected client reports them (totals since the tunnel came up).
+			// The VPN client's statistics as the connected client reports them (totals since the tunnel came up), a second apart:
+			// the UI thread runs what each posts before the next.
 			var clientStatistics = typeof(VpnService).GetMethod("OnClientOnBandwidthChanged", BindingFlags.Instance | BindingFlags.NonPublic);
-			void Statistics(ulong sent, ulong received) => clientStatistics.Invoke(vpn, new object[] { null, new BandwidthStatisticsEventArgs(sent, received) });
+			void Statistics(ulong sent, ulong received)
+			{
+				clientStatistics.Invoke(vpn, new object[] { null, new BandwidthStatisticsEventArgs(sent, received) });
+				JoinedServices.Ui.Pump();
+			}
 
 			Statistics(1000, 5000);
 			Statistics(1500, 7000);

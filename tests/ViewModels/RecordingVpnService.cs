@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using CyviNor.Client;
 using CyviNor.Client.Services;
+using CyviNor.Client.Utils;
 using ZALNEVEL.Data.Entity;
 using ZALNEVEL.Vpn;
 
@@ -43,11 +44,12 @@ namespace CyviNor.Tests.ViewModels
 
 		public void RaiseInitiateError(Exception error) => VpnInitiateError?.Invoke(this, new ExceptionEventArgs(error));
 
-		/// <summary>Changes the status (and the connected server) and announces it, as VpnService does.</summary>
+		/// <summary>Changes the status, announced on the UI thread, then the connected server, as VpnService's connect does.</summary>
 		public void SetStatus(VpnConnectionStatus status, Server server = null)
 		{
-			(ConnectionStatus, ConnectedServer) = (status, server);
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ConnectionStatus)));
+			ConnectionStatus = status;
+			Execute.PostToUIThread(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ConnectionStatus))));
+			ConnectedServer = server;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;

@@ -6,7 +6,8 @@ namespace CyviNor.Client.Utils
 {
     /// <summary>
     /// Runs work on the UI thread. The UI thread is the one that called <see cref="InitializeWithCurrentContext"/>
-    /// (App.OnStartup); until then every thread counts as the UI thread.
+    /// (App.OnStartup); until then every thread counts as the UI thread. Work is posted to its context, as
+    /// <see cref="SynchronizationContext.Post"/> does, also from the UI thread; it runs at once only before then.
     /// </summary>
     public static class Execute
     {
@@ -23,7 +24,7 @@ namespace CyviNor.Client.Utils
 
         public static void PostToUIThread(Action action)
         {
-            if (IsOnUiThread)
+            if (_context == null)
                 action();
             else
                 _context.Post(_ => action(), null);
