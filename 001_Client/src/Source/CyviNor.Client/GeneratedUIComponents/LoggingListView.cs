@@ -33,7 +33,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public LoggingListView() {
             this.InitializeComponent();
-            LogView = (ListView)FindName(nameof(LogView)); // the XAML has no x:Class, so Connect never sets the field
             SimpleIoc.Default.GetInstance<LoggingListViewModel>().LogCollection.CollectionChanged += OnLogCollectionChanged;
         }
         
