@@ -66,7 +66,6 @@ namespace CyviNor.Tests.Services
 			{
 				_settings.KillSwitch = true;
 				vpn.SetStatus(VpnConnectionStatus.InitiatingVpn, server);
-				JoinedServices.Ui.Pump();
 
 				Assert.Equal(FilterAction.Allow, Filter("VPN Connection - 127.0.0.2").Action);
 				Assert.Equal("ipv4-destination 127.0.0.2/255.255.255.255", Filter("VPN Connection - 127.0.0.2").Conditions.Single());

@@ -31,8 +31,11 @@ namespace CyviNor.Tests.Services
 		/// <summary>The services continue on the caller's SynchronizationContext (the UI's in the program): call before them.</summary>
 		public static void InstallContext() => SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 
+		/// <summary>Joins the services once; the calling thread becomes the UI thread, whose posted work waits in <see cref="Ui"/>.</summary>
 		public static void Join(string standInUrl)
 		{
+			SynchronizationContext.SetSynchronizationContext(Ui);
+			Execute.InitializeWithCurrentContext();
 			InstallContext();
 			lock (Lock)
 			{
@@ -45,10 +48,6 @@ namespace CyviNor.Tests.Services
 				ApplicationSettings.Instance.ConnectivityProbeUrl = standInUrl;
 				ApplicationSettings.Instance.ConnectivityPingAddress = "127.0.0.1";
 				ApplicationSettings.Instance.PingDomain = ".localhost";
-
-				SynchronizationContext.SetSynchronizationContext(Ui);
-				Execute.InitializeWithCurrentContext();
-				InstallContext();
 
 				// App.OnStartup, from the state tracker to the blocker.
 				var stateTracker = new StateTracker { StoreFactory = new JsonFileStoreFactory(SettingsUtil.ApplicationDataDirectory) };

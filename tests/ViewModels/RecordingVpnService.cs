@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CyviNor.Client;
 using CyviNor.Client.Services;
 using CyviNor.Client.Utils;
+using CyviNor.Tests.Services;
 using ZALNEVEL.Data.Entity;
 using ZALNEVEL.Vpn;
 
@@ -44,12 +45,16 @@ namespace CyviNor.Tests.ViewModels
 
 		public void RaiseInitiateError(Exception error) => VpnInitiateError?.Invoke(this, new ExceptionEventArgs(error));
 
-		/// <summary>Changes the status, announced on the UI thread, then the connected server, as VpnService's connect does.</summary>
+		/// <summary>
+		/// Changes the status, announced on the UI thread, then the connected server, as VpnService's connect does; then the
+		/// UI thread runs what was posted.
+		/// </summary>
 		public void SetStatus(VpnConnectionStatus status, Server server = null)
 		{
 			ConnectionStatus = status;
 			Execute.PostToUIThread(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ConnectionStatus))));
 			ConnectedServer = server;
+			JoinedServices.Ui.Pump();
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;

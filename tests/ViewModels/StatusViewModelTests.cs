@@ -35,16 +35,12 @@ namespace CyviNor.Tests.ViewModels
 			var button = new ConnectButtonViewModel(_vpn);
 
 			_vpn.SetStatus(VpnConnectionStatus.Connecting);
-			JoinedServices.Ui.Pump();
 			Assert.False(button.IsConnectButtonEnabled);
 			_vpn.SetStatus(VpnConnectionStatus.Connected, TestData.Country().Cities[0].Servers[0]);
-			JoinedServices.Ui.Pump();
 			Assert.Equal((true, ClientResources.DISCONNECT_TEXT), (button.IsConnectButtonEnabled, button.ButtonText));
 			_vpn.SetStatus(VpnConnectionStatus.Disconnecting);
-			JoinedServices.Ui.Pump();
 			Assert.False(button.IsConnectButtonEnabled);
 			_vpn.SetStatus(VpnConnectionStatus.Disconnected);
-			JoinedServices.Ui.Pump();
 			Assert.Equal((true, ClientResources.CONNECT_TEXT), (button.IsConnectButtonEnabled, button.ButtonText));
 		}
 
@@ -57,12 +53,10 @@ namespace CyviNor.Tests.ViewModels
 			Messenger.Default.Register<NotifyUserMessage>(told, message => told.Add(message.Message));
 
 			_vpn.SetStatus(VpnConnectionStatus.Connected, TestData.Country().Cities[0].Servers[0]);
-			JoinedServices.Ui.Pump();
 			Assert.Equal(string.Format(Strings.TASKBAR_STATUS, Strings.TASKBAR_CONNECTED), tray.StatusLabel);
 			Assert.EndsWith("/cyvinor-connected.ico", tray.IconSource);
 			Assert.Equal(string.Format(Strings.TASKBAR_TOOLTIP_CONNECTED, "Frankfurt, Germany"), tray.ToolTipText);
 			_vpn.SetStatus(VpnConnectionStatus.Disconnected);
-			JoinedServices.Ui.Pump();
 			Assert.Equal((Strings.TASKBAR_TOOLTIP_DISCONNECTED, string.Format(Strings.TASKBAR_STATUS, Strings.TASKBAR_DISCONNECTED)), (tray.ToolTipText, tray.StatusLabel));
 			Assert.Equal(new[] { string.Format(Strings.TASKBAR_TOOLTIP_CONNECTED, "Frankfurt, Germany"), Strings.TASKBAR_TOOLTIP_DISCONNECTED }, told);
 
