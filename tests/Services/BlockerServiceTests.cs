@@ -8,6 +8,7 @@ using CyviNor.Tests.ViewModels;
 using CyviNor.Tests.Zalnevel;
 using FriendlyFilterPlatform;
 using Xunit;
+using ZALNEVEL.Data.Entity;
 using ZALNEVEL.Vpn;
 
 namespace CyviNor.Tests.Services
@@ -69,6 +70,50 @@ namespace CyviNor.Tests.Services
 
 				Assert.Equal(FilterAction.Allow, Filter("VPN Connection - 127.0.0.2").Action);
 				Assert.Equal("ipv4-destination 127.0.0.2/255.255.255.255", Filter("VPN Connection - 127.0.0.2").Conditions.Single());
+			}
+			finally
+			{
+				_settings.KillSwitch = false;
+			}
+		}
+
+		[Fact]
+		public void UnderTheKillSwitch_ConnectingAppliesIPv6LeakPrevention_AndDisconnectingLiftsIt()
+		{
+			var vpn = new RecordingVpnService();
+			new FFPBlockerService(vpn, _settings, JoinedServices.Get<UserProviderService>());
+			try
+			{
+				_settings.KillSwitch = true;
+				_settings.PreventIPv6Traffic = true;
+				vpn.SetStatus(VpnConnectionStatus.Connected, TestData.Country().Cities[0].Servers[1]);
+				Assert.Equal(FilterAction.Deny, Filter("Block All IPv6 Traffic").Action);
+
+				vpn.SetStatus(VpnConnectionStatus.Disconnected);
+				Assert.Null(Filter("Block All IPv6 Traffic"));
+			}
+			finally
+			{
+				_settings.PreventIPv6Traffic = false;
+				_settings.KillSwitch = false;
+			}
+		}
+
+		[Fact]
+		public void AfterALogout_TheKillSwitchBlocksAgain_WhenTheNextConnectionStarts()
+		{
+			var vpn = new RecordingVpnService();
+			var users = new UserProviderService();
+			new FFPBlockerService(vpn, _settings, users);
+			try
+			{
+				_settings.KillSwitch = true;
+				users.User = new User { Username = "demo" };
+				users.Logout();
+				Assert.Null(Filter("Deny All Other IPv4 Traffic"));
+
+				vpn.SetStatus(VpnConnectionStatus.InitiatingVpn, TestData.Country().Cities[0].Servers[1]);
+				Assert.Equal(FilterAction.Deny, Filter("Deny All Other IPv4 Traffic").Action);
 			}
 			finally
 			{

@@ -94,7 +94,7 @@ namespace CyviNor.Tests.Services
 				Assert.True(await (Task<bool>)servers.RefreshFromApi(user));
 
 				Assert.Equal(new[] { "DE", "SE", "US" }, servers.Countries.Where(x => !x.IsHidden).Select(x => x.CountryCode).OrderBy(x => x));
-				Assert.True(servers.Countries.Single(x => x.CountryCode == "NL").IsHidden);
+				Assert.DoesNotContain(servers.Countries, x => x.CountryCode == "NL");
 				Assert.Equal(80, frankfurt01.Capacity);
 				Assert.Same(frankfurt01, servers.Countries.Single(x => x.CountryCode == "DE").Cities[0].Servers[0]);
 				Assert.Same(frankfurt01.City, frankfurt01.City.Servers.Single(x => x.Name == "de-fra-09").City);

@@ -61,7 +61,11 @@ namespace CyviNor.Client.Services
 
         private void UserProviderService_UserLoggedOut(object sender, EventArgs e)
         {
-            ffp?.ClearFilters();
+            lock (ffpLock)
+            {
+                ffp?.ClearFilters();
+                _dnsLeakPreventionEnabled = _ipV6LeakPreventionEnabled = _killSwitchEnabled = false;
+            }
         }
 
         
@@ -106,7 +110,8 @@ namespace CyviNor.Client.Services
                         AddFilter(vpnTrafficFilter);
                     }
                 }
-                else if (vpnService.ConnectionStatus == VpnConnectionStatus.Connected)
+
+                if (vpnService.ConnectionStatus == VpnConnectionStatus.Connected)
                 {
                     DNSLeakPreventionEnabled = (settingsService.PreventDnsLeaks && vpnService.ConnectionVpnType == VpnConnectionType.OpenVpn);
 

@@ -106,7 +106,7 @@ namespace CyviNor.Client.Services
 
             var pingTest = false;
             bool httpTest = false;
-            var pinger = new Ping();
+            using var pinger = new Ping();
             try
             {
                 var pingReply = pinger.Send(IPAddress.Parse(Configuration.ApplicationSettings.Instance.ConnectivityPingAddress));

@@ -119,10 +119,9 @@ namespace CyviNor.Client.Services
 
 				_apiClient.ServerListResponse += HandleServerListResponse;
 
-				await _apiClient.FetchServerList(GetSignatureDictionary(user));
-
 				try
 				{
+					await _apiClient.FetchServerList(GetSignatureDictionary(user));
 					responseSet.Wait(TimeSpan.FromSeconds(30));
 					_apiClient.ServerListResponse -= HandleServerListResponse;
 				}
@@ -201,7 +200,7 @@ namespace CyviNor.Client.Services
 			// This will update only the items that have changed.
 			var additions = new List<Country>();
 
-			foreach (var country in countries)
+			foreach (var country in countries.Where(x => !x.IsHidden))
 			{
 				var current = Countries.FirstOrDefault(x => x.Equals(country));
 				if (current == null)
@@ -290,6 +289,7 @@ namespace CyviNor.Client.Services
 					return;
 				}
 				using (var db = new VpnContext(SettingsUtil.GetUserSettingsConnectionString(user.Username)))
+				using (var transaction = db.Database.BeginTransaction())
 				{
 					_log.Info("Updating countries, cities and servers in database.");
 
@@ -307,6 +307,7 @@ namespace CyviNor.Client.Services
 						db.Countries.AddRange(Countries);
 
 						db.SaveChanges();
+						transaction.Commit();
 						_log.Info("Database committed.");
 					}
 					catch (Exception exception)
@@ -327,7 +328,7 @@ namespace CyviNor.Client.Services
 				await Task.WhenAll(Countries.AsParallel().Select(PingPrimaryCityAsync).ToList());
 				await Task.WhenAll(Countries
 					.SelectMany(x => x.Cities)
-					.OrderByDescending(x => x.Servers.Average(y => y.Capacity ?? 0))
+					.OrderByDescending(x => x.Servers.Select(y => y.Capacity ?? 0).DefaultIfEmpty().Average())
 					.AsParallel()
 					.Select(PingCityAsync)
 					.ToList());
@@ -379,7 +380,7 @@ namespace CyviNor.Client.Services
 			if (!_connectivityService.Connected || x == null)
 				return;
 
-			var pingSender = new Ping();
+			using var pingSender = new Ping();
 			const int attemptAmount = 2;
 
 			for (var i = 0; i < attemptAmount; i++)
@@ -429,7 +430,7 @@ namespace CyviNor.Client.Services
 				if (!_connectivityService.Connected)
 					return;
 
-				var pingSender = new Ping();
+				using var pingSender = new Ping();
 				const int attemptAmount = 2;
 
 				for (var i = 0; i < attemptAmount; i++)

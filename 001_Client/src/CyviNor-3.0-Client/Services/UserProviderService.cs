@@ -120,9 +120,9 @@ namespace CyviNor.Client.Services
                                     responseEventSlim.Set();
                                 }
                                 _apiClient.LoginResponse                  += EventHandler;
-                                await _apiClient.Login(GetCredentials(username, password));
                                 try
                                 {            
+                                    await _apiClient.Login(GetCredentials(username, password));
                                     responseEventSlim.Wait(TimeSpan.FromSeconds(30));
                                     _apiClient.LoginResponse -= EventHandler;
                                 }
@@ -300,9 +300,9 @@ namespace CyviNor.Client.Services
                                     responseEventSlim.Set();
                                 }
                                 _apiClient.AccessTokenRefreshedResponse   += EventHandler;
-                                await _apiClient.RefreshAccessToken(GetRefreshCredentials(this.User.RefreshToken, this.User.AccessToken));
                                 try
                                 {            
+                                    await _apiClient.RefreshAccessToken(GetRefreshCredentials(this.User.RefreshToken, this.User.AccessToken));
                                     responseEventSlim.Wait(TimeSpan.FromSeconds(30));
                                     _apiClient.AccessTokenRefreshedResponse -= EventHandler;
                                 }

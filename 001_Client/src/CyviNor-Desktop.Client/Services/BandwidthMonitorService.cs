@@ -54,20 +54,20 @@ namespace CyviNor.Client.Services
                 return;
             }
 
+            // Update our totals
+            var totalBytesDown = _pastBytesDown += downloadDiff;
+            var totalBytesUp = _pastBytesUp += uploadDiff;
+
             // Send off to our even handler
             Utils.Execute.PostToUIThread(() =>
             {
                 BandwidthChanged?.Invoke(
                     this,
                     new BandwidthChangedEventArgs(
-                        _pastBytesDown + downloadDiff,
-                        _pastBytesUp + uploadDiff,
+                        totalBytesDown,
+                        totalBytesUp,
                         downloadDiff,
                         uploadDiff));
-
-                // Update our totals
-                _pastBytesDown += downloadDiff;
-                _pastBytesUp += uploadDiff;
             });
         }
     }

@@ -84,7 +84,7 @@ namespace CyviNor.Client.Services {
 
 		private void ServerProviderService_OnDataRefreshed(object sender, EventArgs args) {
 			if (ConnectionStatus == VpnConnectionStatus.Connected) {
-				_connectedServer = _serverProviderService.Countries.SelectMany(x => x.Cities).SelectMany(x => x.Servers).FirstOrDefault(a => a.Name == _connectedServer.Name);
+				_connectedServer = _serverProviderService.Countries.SelectMany(x => x.Cities).SelectMany(x => x.Servers).FirstOrDefault(a => a.Name == _connectedServer.Name) ?? _connectedServer;
 				if (ConnectedServer?.Capacity > 85) {
 					Messenger.Default.Send(new NotifyUserMessage(Strings.POPUP_HIGH_LOAD));
 				} else if ((ConnectedServer?.ScheduledMaintenanceDate != DateTime.MinValue) && (ConnectedServer?.ScheduledMaintenanceDate != null)) {
@@ -303,6 +303,10 @@ namespace CyviNor.Client.Services {
 		}
 
 		public void Connect([NotNull] ServerConfiguration configuration) {
+			if (_connectTask?.IsCompleted == false) {
+				return;
+			}
+
 			OpenVpnProcessUtil.KillAllOpenVpnProcesses("openvpn");
 			IVpnConfiguration vpnConfiguration = null;
 			try {
@@ -333,10 +337,6 @@ namespace CyviNor.Client.Services {
 				}
 			} catch (Exception e) {
 				VpnInitiateError?.Invoke(this, new ExceptionEventArgs(e));
-				return;
-			}
-
-			if (_connectTask?.Status == TaskStatus.Running) {
 				return;
 			}
 
@@ -575,6 +575,9 @@ namespace CyviNor.Client.Services {
 			VpnConnected = null;
 			VpnConnectionError = null;
 			VpnStatusChanged = null;
+			_serverProviderService.DataRefreshed -= ServerProviderService_OnDataRefreshed;
+			changeIpTimer?.Stop();
+			updateServersTimer?.Stop();
 
 			this._client?.Disconnect();
 		}
