@@ -87,7 +87,7 @@ namespace CyviNor.Client.Services {
 				_connectedServer = _serverProviderService.Countries.SelectMany(x => x.Cities).SelectMany(x => x.Servers).FirstOrDefault(a => a.Name == _connectedServer.Name) ?? _connectedServer;
 				if (ConnectedServer?.Capacity > 85) {
 					Messenger.Default.Send(new NotifyUserMessage(Strings.POPUP_HIGH_LOAD));
-				} else if ((ConnectedServer?.ScheduledMaintenanceDate != DateTime.MinValue) && (ConnectedServer?.ScheduledMaintenanceDate != null)) {
+				} else if ((ConnectedServer?.ScheduledMaintenanceDate != DateTime.MinValue) && (ConnectedServer?.ScheduledMaintenanceDate != null) && (ConnectedServer.ScheduledMaintenanceDate > DateTime.Now)) {
 					TimeSpan timeBeforeMaint = ConnectedServer.ScheduledMaintenanceDate - DateTime.Now;
 					if (timeBeforeMaint.TotalHours <= 1) {
 						Messenger.Default.Send(new NotifyUserMessage(string.Format(Strings.POPUP_MAINT_MIN, timeBeforeMaint.Minutes)));
@@ -288,7 +288,7 @@ namespace CyviNor.Client.Services {
 			}
 
 			TimeSpan? timeBeforeMaint = null;
-			if (Server.ScheduledMaintenanceDate != DateTime.MinValue) {
+			if (Server.ScheduledMaintenanceDate != DateTime.MinValue && Server.ScheduledMaintenanceDate > DateTime.Now) {
 				timeBeforeMaint = Server.ScheduledMaintenanceDate - DateTime.Now;
 			}
 
