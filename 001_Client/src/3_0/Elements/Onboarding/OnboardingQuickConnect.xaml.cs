@@ -35,7 +35,8 @@ namespace CyviNor.Client.Views.Standard.Elements.Onboarding
         /// </summary>
         public OnboardingQuckConnect()
         {
-            Application.Current.MainWindow.SizeChanged += WindowOnSizeChanged;
+            Loaded += (o, e) => Application.Current.MainWindow.SizeChanged += WindowOnSizeChanged;
+            Unloaded += (o, e) => Application.Current.MainWindow.SizeChanged -= WindowOnSizeChanged;
             _animatedLine1 = new Line();
             _animatedLine2 = new Line();
             _circleAnimated = new EllipseGeometry();
@@ -102,7 +103,8 @@ namespace CyviNor.Client.Views.Standard.Elements.Onboarding
                 _circleAnimated.Center = _animatedPoint1Start;
 
 
-                RegisterName("CircleStop", _circleAnimated);
+                if (FindName("CircleStop") == null)
+                    RegisterName("CircleStop", _circleAnimated);
 
 
                 SlideCanvas.Children.Clear();
@@ -121,6 +123,7 @@ namespace CyviNor.Client.Views.Standard.Elements.Onboarding
             origAnimPosEnd = new PointAnimation(_animatedPoint2End, new Duration(TimeSpan.FromMilliseconds(500)));
             origAnimCenter = new PointAnimation(_animatedPoint2Start, new Duration(TimeSpan.FromMilliseconds(500)));
             line1xAnim.BeginTime = TimeSpan.FromMilliseconds(0);
+            waitSB.Children.Clear();
             waitSB.Children.Add(line1xAnim);
             Storyboard.SetTarget(line1xAnim, _animatedLine1);
             Storyboard.SetTargetProperty(line1xAnim, new PropertyPath(Line.X2Property));
