@@ -23,7 +23,7 @@ namespace CyviNor.Client.Views.Standard.Pages
       if (File.Exists(filename))
       {
         TextRange sourceDocument = new TextRange(doc.ContentStart, doc.ContentEnd);
-        using (var fs = new FileStream(filename, FileMode.OpenOrCreate))
+        using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
         {
           sourceDocument.Load(fs, DataFormats.Rtf);
         }
