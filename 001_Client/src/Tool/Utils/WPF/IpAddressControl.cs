@@ -26,7 +26,7 @@ namespace CyviNor.Client.Utils.WPF
 
         private static bool VerifyAddress(string str)
         {
-            Regex R = new Regex("^.[0-9]+$", (RegexOptions.IgnoreCase | RegexOptions.Compiled));
+            Regex R = new Regex("^[.0-9]+$", (RegexOptions.IgnoreCase | RegexOptions.Compiled));
             if (!R.Match(str).Success)
                 return false;
             else
@@ -167,13 +167,13 @@ namespace CyviNor.Client.Utils.WPF
         private void PastingHandler(object sender, DataObjectPastingEventArgs e)
         {
             var textBox = (TextBox)sender;
-            textBox.Clear();
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 var pastedText = (string)e.DataObject.GetData(typeof(string));
                 try
                 {
                     IPAddress.Parse(pastedText);
+                    textBox.Clear();
                 }
                 catch (Exception)
                 {
