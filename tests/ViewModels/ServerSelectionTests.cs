@@ -80,6 +80,15 @@ namespace CyviNor.Tests.ViewModels
 		}
 
 		[Fact]
+		public void FilterBestConfiguration_PassesOverACityNotPingedYet()
+		{
+			_france.Cities[0].PingResponseTime = null;
+			var filter = new FilterServerListViewModel(new RecordingVpnService(), _servers);
+
+			Assert.Equal(("de-fra-2", 1), (filter.BestConfiguration.Server.Name, filter.BestConfiguration.ServerConfigurationId));
+		}
+
+		[Fact]
 		public void QuickConnect_SelectsTheLastConnectedCountryAndCity_AsTheVpnServiceStoresThem()
 		{
 			var settings = JoinedServices.Get<ISettingsProviderService>();

@@ -307,7 +307,7 @@ namespace CyviNor.Client.ViewModel.Element
 
         public ServerConfiguration GetBestCitiesConfiguration(List<City> cities)
         {
-            City selectedCity = cities.OrderBy(x => x.PingResponseTime).ThenByDescending(x => x.Servers.Average(s => s.Capacity)).FirstOrDefault();
+            City selectedCity = cities.OrderBy(x => x.PingResponseTime ?? int.MaxValue).ThenByDescending(x => x.Servers.Average(s => s.Capacity)).FirstOrDefault();
             return GetBestCityConfiguration(selectedCity);
         }
 
