@@ -115,7 +115,16 @@ namespace CyviNor.Client.Utils.WPF
                 textBox.LostFocus -= TextBoxLostFocus;
                 textBox.TextChanged -= TextBoxTextChanged;
                 textBox.Unloaded -= TextBoxUnloaded;
+                textBox.Loaded += TextBoxLoaded;
             }
+            InitializedTextBoxes.Remove(textBox);
+        }
+
+        private static void TextBoxLoaded(object sender, RoutedEventArgs e)
+        {
+            var textBox = (TextBox)sender;
+            textBox.Loaded -= TextBoxLoaded;
+            OnWatermarkChanged(textBox, new DependencyPropertyChangedEventArgs());
         }
 
         #endregion //Event handling
