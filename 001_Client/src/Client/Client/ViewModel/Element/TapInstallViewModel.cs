@@ -37,7 +37,7 @@ namespace CyviNor.Client.ViewModel.Element {
 				return manager.Install();
 			}, CancellationToken.None ).ContinueWith( task => {
 				ModalPresenter.DismissCurrentModal();
-				if ( ! task.Result || NetworkInterface.GetAllNetworkInterfaces().GetSupportedTapDevice() == null ) {
+				if ( task.Exception != null || ! task.Result || NetworkInterface.GetAllNetworkInterfaces().GetSupportedTapDevice() == null ) {
 					MessageBox.Show( Strings.TAP_INSTALL_FAIL, Strings.ERROR, MessageBoxButton.OK, MessageBoxImage.Hand );
 				} else {
 					MessageBox.Show( Strings.TAP_INSTALL_SUCCESS, Strings.SUCCESS, MessageBoxButton.OK, MessageBoxImage.Asterisk );
