@@ -39,7 +39,6 @@ namespace CyviNor.Client.ViewModel
 
                 _isVpnDisconnected = value;
                 RaisePropertyChanged(nameof(IsVpnDisconnected));
-                VpnConnectedEvent?.Invoke(this, null);
             }
         }
 

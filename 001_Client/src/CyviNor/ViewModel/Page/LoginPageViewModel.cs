@@ -165,8 +165,7 @@ namespace CyviNor.Client.ViewModel.Page
 
 				LoginCommand.Execute(_userProviderService.User);
 			}
-
-			if(_authenticationSettings.Username != null && _authenticationSettings.Password != null)
+			else if(_authenticationSettings.Username != null && _authenticationSettings.Password != null)
 			{
 				Username = _authenticationSettings.Username;
 				Password = _authenticationSettings.Password;

@@ -127,7 +127,7 @@ namespace CyviNor.Client.ViewModel.Page
             }
             else if (_settingsProviderService.StartupType == StartupType.FASTEST_IN_COUNTRY)
             {
-                _defaultLogger.Info("Fastest in country mode", _settingsProviderService.StartupCountry);
+                _defaultLogger.Info("Fastest in country mode {0}", _settingsProviderService.StartupCountry);
                 Country country =
                     _serverProviderService.Countries.FirstOrDefault(
                         a => a.CountryCode == _settingsProviderService.StartupCountry);
