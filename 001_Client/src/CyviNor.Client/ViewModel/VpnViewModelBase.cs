@@ -39,6 +39,7 @@ namespace CyviNor.Client.ViewModel
 
                 _isVpnDisconnected = value;
                 RaisePropertyChanged(nameof(IsVpnDisconnected));
+                VpnConnectedEvent?.Invoke(this, null);
             }
         }
 

@@ -115,7 +115,7 @@ namespace CyviNor.Client.ViewModel.Element {
                 var server = (ZALNEVEL.Data.Entity.Server)target;
                 var scheduledmaintenancedate = server.ScheduledMaintenanceDate == DateTime.MinValue ? (TimeSpan?)null : server.ScheduledMaintenanceDate - DateTime.Now;
 
-                if (scheduledmaintenancedate != null && ((TimeSpan)scheduledmaintenancedate).TotalHours <= 6) {
+                if (scheduledmaintenancedate != null && ((TimeSpan)scheduledmaintenancedate).TotalHours > 0 && ((TimeSpan)scheduledmaintenancedate).TotalHours <= 6) {
                     DialogMessage = CyviNor.Client.Resources.Strings.MAINTENANCE_SOON_TEXT;
                 } else if (server.Capacity >= 85) {
                     DialogMessage =  CyviNor.Client.Resources.Strings.LOAD_DIALOG_TEXT;

@@ -538,7 +538,7 @@ namespace CyviNor.Client.Services {
 				if (this._settingsProviderService.AutomaticReconnectOnClientDisconnect) {
 					ConnectionStatus = VpnConnectionStatus.Disconnected;
 					ConnectedServer.IsHidden = true;
-					Server bestServer       = ConnectedServer.City.Servers.Where(x => !x.IsHidden).OrderBy(x => x.PingResponseTime).FirstOrDefault();
+					Server bestServer       = ConnectedServer.City.Servers.Where(x => !x.IsHidden).OrderBy(x => x.PingResponseTime ?? int.MaxValue).FirstOrDefault();
 					if (bestServer != null) {
 						Connect(bestServer, ConnectionVpnType, ConnectionVpnProtocol);
 						_serverProviderService.SelectedServer = bestServer;
