@@ -54,5 +54,17 @@ namespace CyviNor.Tests.Zalnevel
 			new OpenVpnConfiguration(_user, city, VpnProtocolType.TCP, OpenVpnCipher.Aes256, _directory, _directory, "client.ovpn");
 			Assert.Contains("remote 127.0.0.1 1194", Lines());
 		}
+
+		[Fact]
+		public void CityAndCountry_NameTheCaFileBesideTheConfiguration()
+		{
+			var country = TestData.Country();
+			var ca = $"ca \"{Path.Combine(_directory, "ca.crt")}\"";
+
+			new OpenVpnConfiguration(_user, country.Cities[0], VpnProtocolType.UDP, OpenVpnCipher.Aes256, _directory, _directory, "client.ovpn");
+			Assert.Contains(ca, Lines());
+			new OpenVpnConfiguration(_user, country, VpnProtocolType.UDP, OpenVpnCipher.Aes256, _directory, _directory, "client.ovpn");
+			Assert.Contains(ca, Lines());
+		}
 	}
 }

@@ -121,7 +121,7 @@ namespace ZALNEVEL.Vpn
             _CipherAlgorithm = server.Cipher;
             _AuthenticationHash = OpenVpnAuthHash.Sha256;
             _TlsCipherAlgorithms = new[] { OpenVpnTlsCipher.TlsDheRsaWithAes256CbcSha, OpenVpnTlsCipher.TlsDheDssWithAes256CbcSha, OpenVpnTlsCipher.TlsRasWithAes256CbcSha };
-            _CertificateAuthorityFileName = CertificateAuthorityFileName;
+            _CertificateAuthorityFileName = "ca.crt";
 
             if (server.ScrambleEnabled)
             {
@@ -147,7 +147,7 @@ namespace ZALNEVEL.Vpn
             _CipherAlgorithm = server.Cipher;
             _AuthenticationHash = OpenVpnAuthHash.Sha256;
             _TlsCipherAlgorithms = new[] { OpenVpnTlsCipher.TlsDheRsaWithAes256CbcSha, OpenVpnTlsCipher.TlsDheDssWithAes256CbcSha, OpenVpnTlsCipher.TlsRasWithAes256CbcSha };
-            _CertificateAuthorityFileName = CertificateAuthorityFileName;
+            _CertificateAuthorityFileName = "ca.crt";
 
             if (server.ScrambleEnabled)
             {
