@@ -91,21 +91,26 @@ namespace CyviNor.Tests.Api
 		}
 
 		[Fact]
-		public async Task FetchServerList_UnreadableAnswer_GivesApiInvalidResponseException()
+		public async Task UnreadableAnswer_GivesApiInvalidResponseException()
 		{
 			var broken = AccountServiceFixture.Start("<html>maintenance</html>");
 			var baseUrl = ApiSettings.CyviNorVpnApiBaseUrl;
 			try
 			{
-				ApiSettings.CyviNorVpnApiBaseUrl = broken.BaseUrl;
+				ApiSettings.CyviNorVpnApiBaseUrl = ApiSettings.LorleLioApiBaseUrl = broken.BaseUrl;
 				var client = new ApiClient(ApiProviderType.CyviNorVpn);
 				var user = (await Login(client, "demo", "demo-password")).User;
 
 				Assert.IsType<ApiInvalidResponseException>((await FetchServerList(client, user.AccessToken)).Exception);
+				Assert.IsType<ApiInvalidResponseException>((await FetchServerList(new ApiClient(ApiProviderType.LorleLio), null)).Exception);
+
+				// LorleLio reads no answer (nothing listening) as an unreadable one.
+				ApiSettings.LorleLioApiBaseUrl = "http://127.0.0.1:" + AccountServiceFixture.FreePort() + "/";
+				Assert.IsType<ApiInvalidResponseException>((await Login(new ApiClient(ApiProviderType.LorleLio), "demo", "demo-password")).Exception);
 			}
 			finally
 			{
-				ApiSettings.CyviNorVpnApiBaseUrl = baseUrl;
+				ApiSettings.CyviNorVpnApiBaseUrl = ApiSettings.LorleLioApiBaseUrl = baseUrl;
 				broken.Stop();
 			}
 		}

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -42,8 +43,13 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
 
             IRestResponse response = await _RestClient.ExecuteTaskAsync(request);
 
-            JObject jsonObject = JObject.Parse(response.Content);
-            if((jsonObject["server"]?.ToArray()?.Count() ?? 0) <= 0) {
+            JObject jsonObject = null;
+            try {
+                jsonObject = JObject.Parse(response.Content);
+            }
+            catch(JsonException) {
+            }
+            if((jsonObject?["server"]?.ToArray()?.Count() ?? 0) <= 0) {
                
                 ServerListResponseEventArgs eventArgs = new ServerListResponseEventArgs(new ApiInvalidResponseException(Strings.API_INVALID_RESPONSE));
                 OnServerListResponse(eventArgs);
@@ -101,8 +107,16 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
             IRestResponse response = await _RestClient.ExecuteTaskAsync(request).ConfigureAwait(false);
             LoginResponseEventArgs eventArgs;
 
-            JObject jsonObject = JObject.Parse(response.Content);
-            if(jsonObject["result"].ToString() == "1") {
+            JObject jsonObject = null;
+            try {
+                jsonObject = JObject.Parse(response.Content);
+            }
+            catch(JsonException) {
+            }
+            if(jsonObject?["result"] == null) {
+                this.OnLoginResponse(new LoginResponseEventArgs(new ApiInvalidResponseException(Strings.API_INVALID_RESPONSE)));
+            }
+            else if(jsonObject["result"].ToString() == "1") {
                 eventArgs = new LoginResponseEventArgs();
                 eventArgs.User = new ZALNEVEL.Data.Entity.User { Username = RequestParameters["username"].ToString(), Password = RequestParameters["password"].ToString()};
                 this.OnLoginResponse(eventArgs);
