@@ -55,6 +55,11 @@ namespace ZALNEVEL.Vpn.Connection.Ras
 				}
 
 				_Handle = handle;
+				if (_Status != VpnConnectionStatus.Connecting)
+				{
+					Disconnect();
+					return;
+				}
 				SetStatus(VpnConnectionStatus.Connected, null);
 				_PollingTimer.Start();
 			});
@@ -63,7 +68,12 @@ namespace ZALNEVEL.Vpn.Connection.Ras
 		public void Disconnect()
 		{
 			var handle = _Handle;
-			if (handle == IntPtr.Zero) return;
+			if (handle == IntPtr.Zero)
+			{
+				// A dial still in progress is hung up by Connect once RasDial returns.
+				if (_Status == VpnConnectionStatus.Connecting) SetStatus(VpnConnectionStatus.Disconnected, null);
+				return;
+			}
 
 			_PollingTimer.Stop();
 			RasHangUp(handle);
