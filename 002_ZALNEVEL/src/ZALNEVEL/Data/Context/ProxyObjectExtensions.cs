@@ -33,6 +33,7 @@ namespace ZALNEVEL.Data.Context
             }
             catch (Exception ex)
             {
+                context.Configuration.ProxyCreationEnabled = prevProxyCreationEnabled;
                 throw ex;
             }
 

@@ -140,6 +140,7 @@ namespace ZALNEVEL.Vpn.Connection.OpenVpn
 			if (_OpenVpnHandler == null) return;
 
 			_OpenVpnHandler.StopOpenVpnClient();
+			_OpenVpnHandler.Dispose();
 
 			_OpenVpnHandler = null;
 		}

@@ -260,7 +260,7 @@ namespace ZALNEVEL.Vpn.Connection.OpenVpn
 				{
 					using (StreamWriter logFileStreamWriter = new StreamWriter(logFileStream))
 					{
-						logFileStreamWriter.WriteLineAsync("FATAL EXCEPTION: " + exception.Message);
+						logFileStreamWriter.WriteLine("FATAL EXCEPTION: " + exception.Message);
 					}
 				}
 			}
@@ -269,8 +269,8 @@ namespace ZALNEVEL.Vpn.Connection.OpenVpn
 			}
 
 			_Exception = exception;
-			Status = VpnConnectionStatus.Exception;
 			StopOpenVpnClient();
+			Status = VpnConnectionStatus.Exception;
 		}
 
 		private void HandleProcessStdOut(object sender, DataReceivedEventArgs e)
@@ -283,7 +283,7 @@ namespace ZALNEVEL.Vpn.Connection.OpenVpn
 					{
 						using (StreamWriter logFileStreamWriter = new StreamWriter(logFileStream))
 						{
-							logFileStreamWriter.WriteLineAsync(e.Data);
+							logFileStreamWriter.WriteLine(e.Data);
 						}
 					}
 				}
