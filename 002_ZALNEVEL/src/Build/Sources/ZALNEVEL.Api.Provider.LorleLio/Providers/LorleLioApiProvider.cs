@@ -36,6 +36,16 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
             LoginResponse?.Invoke(this, e);
         }
 
+        // The answer's JSON, or null when it is none (no answer, an error page).
+        private static JObject ParseOrNull(IRestResponse response) {
+            try {
+                return JObject.Parse(response.Content);
+            }
+            catch(JsonException) {
+                return null;
+            }
+        }
+
         public async Task FetchServerList(Dictionary<string, object> RequestParameters) {
 
             RestRequest request = new RestRequest("serverlist.json", Method.GET);
@@ -43,12 +53,7 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
 
             IRestResponse response = await _RestClient.ExecuteTaskAsync(request);
 
-            JObject jsonObject = null;
-            try {
-                jsonObject = JObject.Parse(response.Content);
-            }
-            catch(JsonException) {
-            }
+            JObject jsonObject = ParseOrNull(response);
             if((jsonObject?["server"]?.ToArray()?.Count() ?? 0) <= 0) {
                
                 ServerListResponseEventArgs eventArgs = new ServerListResponseEventArgs(new ApiInvalidResponseException(Strings.API_INVALID_RESPONSE));
@@ -107,12 +112,7 @@ namespace ZALNEVEL.Api.Provider.LorleLio {
             IRestResponse response = await _RestClient.ExecuteTaskAsync(request).ConfigureAwait(false);
             LoginResponseEventArgs eventArgs;
 
-            JObject jsonObject = null;
-            try {
-                jsonObject = JObject.Parse(response.Content);
-            }
-            catch(JsonException) {
-            }
+            JObject jsonObject = ParseOrNull(response);
             if(jsonObject?["result"] == null) {
                 this.OnLoginResponse(new LoginResponseEventArgs(new ApiInvalidResponseException(Strings.API_INVALID_RESPONSE)));
             }
