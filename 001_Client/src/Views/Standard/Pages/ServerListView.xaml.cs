@@ -13,7 +13,6 @@ using System.Windows.Input;
 
 using ZALNEVEL;
 using ZALNEVEL.Data.Entity;
-using Bando = ZALNEVEL.Data.Entity.City;
 using GalaSoft.MvvmLight.Ioc;
 
 
@@ -33,10 +32,10 @@ namespace CyviNor.Client.Views.Standard.Pages
 
 		private void OnCity_DoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			if(((sender as DockPanel)?.DataContext as Bando) is Bando targetBando)
+			if(((sender as DockPanel)?.DataContext as City) is City targetCity)
 			{
 				//  Prepare dialogue target
-				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(targetBando);
+				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(targetCity);
 				((IMainWindow)Application.Current?.MainWindow)?.DisplayModalView(new ModalView(new ConnectDialog()));
 			}
 		}
@@ -55,7 +54,7 @@ namespace CyviNor.Client.Views.Standard.Pages
 		private void ToggleButton_Checked(object sender, RoutedEventArgs e)
 		{
 			ToggleButton toggle = sender as ToggleButton;
-			Bando city = toggle.DataContext as Bando;
+			City city = toggle.DataContext as City;
 
 			if(toggle.IsChecked == true)
 			{
@@ -72,7 +71,7 @@ namespace CyviNor.Client.Views.Standard.Pages
 		private void ToggleButton_Loaded(object sender, RoutedEventArgs e)
 		{
 			ToggleButton toggle = sender as ToggleButton;
-			Bando city = toggle.DataContext as Bando;
+			City city = toggle.DataContext as City;
 
 			if (this.m_CityList.Contains(city?.Prefix))
 			{
