@@ -26,7 +26,7 @@ namespace CyviNor.Client.Views.Standard.Pages
 
 			if (e.ClickCount == 2)
 			{
-				if (((sender as System.Windows.Controls.DockPanel)?.DataContext as City) is City targetCity)
+				if ((sender as System.Windows.Controls.DockPanel)?.DataContext is City targetCity)
 				{
 					//  Prepare dialogue target
 					SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(m_DataContext.GetBestCityConfiguration(targetCity));
@@ -43,7 +43,7 @@ namespace CyviNor.Client.Views.Standard.Pages
 
 			if (e.ClickCount == 2)
 			{
-				if (((sender as System.Windows.Controls.DockPanel)?.DataContext as Server) is Server targetServer)
+				if ((sender as System.Windows.Controls.DockPanel)?.DataContext is Server targetServer)
 				{
 					//  Prepare dialogue target
 					SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(m_DataContext.GetBestServerConfiguration(targetServer));

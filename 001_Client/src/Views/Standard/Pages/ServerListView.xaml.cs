@@ -32,7 +32,7 @@ namespace CyviNor.Client.Views.Standard.Pages
 
 		private void OnCity_DoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			if(((sender as DockPanel)?.DataContext as City) is City targetCity)
+			if((sender as DockPanel)?.DataContext is City targetCity)
 			{
 				//  Prepare dialogue target
 				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(targetCity);
@@ -42,7 +42,7 @@ namespace CyviNor.Client.Views.Standard.Pages
 
 		private void OnServer_DoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			if(((sender as DockPanel)?.DataContext as Server) is Server targetServer)
+			if((sender as DockPanel)?.DataContext is Server targetServer)
 			{
 				//  Prepare dialogue target
 				SimpleIoc.Default.GetInstance<ConnectDialogViewModel>()?.SetTarget(targetServer);
