@@ -30,12 +30,12 @@ namespace CyviNor.Client.Views.Standard.Elements
 
             DataContext = SimpleIoc.Default.GetInstance<ServerMapViewModel>();
             viewModel = DataContext as ServerMapViewModel;
-            viewModel.PropertyChanged += ServerMapView_DataContextChanged;
-            this.ServerMapView_DataContextChanged(DataContext, null);
+            viewModel.PropertyChanged += OnViewModelPropertyChanged;
+            this.OnViewModelPropertyChanged(DataContext, null);
             this.MapView.MouseLeave += MapView_MouseLeave;
         }
 
-        void ServerMapView_DataContextChanged(object sender, PropertyChangedEventArgs e)
+        void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var model = sender as ServerMapViewModel;
             if (e != null && e.PropertyName != "Cities")
