@@ -23,7 +23,7 @@ namespace CyviNor.Client.Views.Standard.Pages {
         internal System.Windows.Controls.Button ConnectButton;
         
         private bool _contentLoaded;
-        private bool preventScrollToTopOnSelect;
+        private bool sortSelectionChanged;
         
         /// <summary>
         /// ServerSearchPage Constructor
@@ -42,7 +42,7 @@ namespace CyviNor.Client.Views.Standard.Pages {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ComboBox_SelectionChanged(object sender, EventArgs e) {
-            preventScrollToTopOnSelect = true;
+            sortSelectionChanged = true;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,7 +50,7 @@ namespace CyviNor.Client.Views.Standard.Pages {
             var viewModel = (sender as ComboBox)?.DataContext as CyviNor.Client.ViewModel.Element.ServerListViewModel;
             if( viewModel != null )
             {
-                if( !preventScrollToTopOnSelect )
+                if( !sortSelectionChanged )
                 {
                     viewModel.SortDescending = !viewModel.SortDescending;
                 }
@@ -67,7 +67,7 @@ namespace CyviNor.Client.Views.Standard.Pages {
                     }
                 }
             }
-            preventScrollToTopOnSelect = false;
+            sortSelectionChanged = false;
         }
         
         /// <summary>
