@@ -198,8 +198,8 @@ namespace CyviNor.Client.Views.Standard
       }
       else
       {
-        var previousPageType = Enum.GetValues(typeof(ChangeOnboardingViewType)).Cast<ChangeOnboardingViewType>().First(a => a > _currentOnBoardingView);
-        Messenger.Default.Send(new ChangeOnboardingViewMessage((previousPageType)));
+        var nextPageType = Enum.GetValues(typeof(ChangeOnboardingViewType)).Cast<ChangeOnboardingViewType>().First(a => a > _currentOnBoardingView);
+        Messenger.Default.Send(new ChangeOnboardingViewMessage((nextPageType)));
       }
     }
 
