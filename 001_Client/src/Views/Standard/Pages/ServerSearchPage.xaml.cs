@@ -56,8 +56,7 @@ namespace CyviNor.Client.Views.Standard.Pages {
                 }
                 else
                 {
-                    var sortType = viewModel.CurrentSort;
-                    if (sortType == CyviNor.Client.ViewModel.Element.ServerListViewModel.ServerSortType.FAVORITE )
+                    if (viewModel.CurrentSort == CyviNor.Client.ViewModel.Element.ServerListViewModel.ServerSortType.FAVORITE )
                     {
                         viewModel.SortDescending = true;
                     }
