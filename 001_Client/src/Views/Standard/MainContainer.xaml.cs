@@ -76,7 +76,7 @@ namespace CyviNor.Client.Views.Standard
       }
       else
       {
-        DismissModalView();
+        DismissOnboarding();
       }
     }
 
@@ -87,7 +87,7 @@ namespace CyviNor.Client.Views.Standard
       IsOnboardingShowing = true;
     }
 
-    public void DismissModalView()
+    public void DismissOnboarding()
     {
       OnBoardingTransitionControl.ShowPage(new OnboardingEmpty());
       BackButton.Visibility = Visibility.Hidden;
@@ -145,7 +145,7 @@ namespace CyviNor.Client.Views.Standard
           OnBoardingTransitionControl.ShowPage(new OnboardingWelcome());
           break;
         case ChangeOnboardingViewType.NONE:
-          DismissModalView();
+          DismissOnboarding();
           break;
         default:
           _currentOnBoardingView = ChangeOnboardingViewType.START;
@@ -186,7 +186,7 @@ namespace CyviNor.Client.Views.Standard
       if (_currentOnBoardingView == ChangeOnboardingViewType.WELCOME)
       {
         //hide on boarding
-        DismissModalView();
+        DismissOnboarding();
         _settingsProviderService.ShowOnboarding = false;
 
         if (SimpleMode)
@@ -221,7 +221,7 @@ namespace CyviNor.Client.Views.Standard
 
     private void SkipButton_Click(object sender, RoutedEventArgs e)
     {
-      DismissModalView();
+      DismissOnboarding();
       _settingsProviderService.ShowOnboarding = false;
     }
 
