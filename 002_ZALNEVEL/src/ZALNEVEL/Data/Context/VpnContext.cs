@@ -3,7 +3,6 @@
 using System.Data.Entity;
 using System.Linq;
 using ZALNEVEL.Data.Entity;
-using ZALNEVEL.Classes;
 
 #endregion
 

@@ -2,11 +2,10 @@
 
 using System.Data.Entity;
 using SQLite.CodeFirst;
-using ZALNEVEL.Data.Context;
 
 #endregion
 
-namespace ZALNEVEL.Classes
+namespace ZALNEVEL.Data.Context
 {
 	/// <summary>
 	/// Vpn_SqliteCreateDatabaseIfNotExists - Creates the VpnContext tables in a SQLite file that has none.
