@@ -44,7 +44,7 @@ namespace CyviNor.Client
         [STAThread]
         public static void Main()
         {
-            if (SingleInstance<App>.InitializeAsFirstInstance(ServicePointManagerUtil.SecurityProtocolConstant))
+            if (SingleInstance<App>.InitializeAsFirstInstance(ServicePointManagerUtil.SingleInstanceUniqueName))
             {
                 var app = new App();
 

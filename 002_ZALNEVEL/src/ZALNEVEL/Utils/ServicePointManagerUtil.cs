@@ -3,8 +3,8 @@ namespace ZALNEVEL.Utils
 	public static class ServicePointManagerUtil
 	{
 		/// <summary>
-		/// SecurityProtocolConstant - The identity the client's single-instance check is made under.
+		/// SingleInstanceUniqueName - The identity the client's single-instance check is made under.
 		/// </summary>
-		public const string SecurityProtocolConstant = "CyviNor";
+		public const string SingleInstanceUniqueName = "CyviNor";
 	}
 }
