@@ -226,7 +226,7 @@ namespace CyviNor.Client.Services
 			_user = user;
 			_log.Info("Copying settings database from template and loading data from it.");
 
-			var task = (Task)Task.Run(() =>
+			var task = Task.Run(() =>
 			{
 				if (!File.Exists(SettingsUtil.GetUserSettingsFilePath(user.Username)))
 				{
@@ -359,25 +359,25 @@ namespace CyviNor.Client.Services
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private Task PingPrimaryCityAsync(Country x)
+		private Task PingPrimaryCityAsync(Country country)
 		{
-			return Task.Run(() => PingCity(x.Cities.FirstOrDefault()));
+			return Task.Run(() => PingCity(country.Cities.FirstOrDefault()));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private Task PingCityAsync(City x)
+		private Task PingCityAsync(City city)
 		{
 			return Task.Run(() =>
 			{
-				if (!x.PingResponseTime.HasValue)
-					PingCity(x);
+				if (!city.PingResponseTime.HasValue)
+					PingCity(city);
 			});
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void PingCity(City x)
+		private void PingCity(City city)
 		{
-			if (!_connectivityService.Connected || x == null)
+			if (!_connectivityService.Connected || city == null)
 				return;
 
 			using var pingSender = new Ping();
@@ -387,11 +387,11 @@ namespace CyviNor.Client.Services
 			{
 				try
 				{
-					var ping = pingSender.Send(x.Prefix + Configuration.ApplicationSettings.Instance.PingDomain, 500);
+					var ping = pingSender.Send(city.Prefix + Configuration.ApplicationSettings.Instance.PingDomain, 500);
 
 					if (ping is {Status: IPStatus.Success})
 					{
-						x.PingResponseTime = (int)ping.RoundtripTime;
+						city.PingResponseTime = (int)ping.RoundtripTime;
 						break;
 					}
 				}
@@ -423,7 +423,7 @@ namespace CyviNor.Client.Services
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private Task PingServerAsync(Server x)
+		private Task PingServerAsync(Server server)
 		{
 			return Task.Run(() =>
 			{
@@ -437,11 +437,11 @@ namespace CyviNor.Client.Services
 				{
 					try
 					{
-						var ping = pingSender.Send(x.IPAddress, 800);
+						var ping = pingSender.Send(server.IPAddress, 800);
 
 						if (ping is {Status: IPStatus.Success})
 						{
-							x.PingResponseTime = (int)ping.RoundtripTime;
+							server.PingResponseTime = (int)ping.RoundtripTime;
 							break;
 						}
 					}
@@ -468,7 +468,7 @@ namespace CyviNor.Client.Services
 		{
 			return new Dictionary<string, object>
 			{
-				{"accessToken", user?.AccessToken}
+				{ApiConstants.ARGUMENT_ACCESS_TOKEN, user?.AccessToken}
 			};
 		}
 
