@@ -112,23 +112,23 @@ namespace CyviNor.Client.Services
 
             return Task.Run(async () =>
                             {                                
-                                var responseArgs                          = (LoginResponseEventArgs)null;
+                                LoginResponseEventArgs responseArgs = null;
                                 var responseEventSlim                     = new ManualResetEventSlim();
-                                void EventHandler(object sender, LoginResponseEventArgs args)
+                                void HandleLoginResponse(object sender, LoginResponseEventArgs args)
                                 {
                                     responseArgs = args;
                                     responseEventSlim.Set();
                                 }
-                                _apiClient.LoginResponse                  += EventHandler;
+                                _apiClient.LoginResponse                  += HandleLoginResponse;
                                 try
                                 {            
                                     await _apiClient.Login(GetCredentials(username, password));
                                     responseEventSlim.Wait(TimeSpan.FromSeconds(30));
-                                    _apiClient.LoginResponse -= EventHandler;
+                                    _apiClient.LoginResponse -= HandleLoginResponse;
                                 }
                                 catch (Exception)
                                 {
-                                    _apiClient.LoginResponse -= EventHandler;
+                                    _apiClient.LoginResponse -= HandleLoginResponse;
                                     throw;
                                 }
 
@@ -292,23 +292,23 @@ namespace CyviNor.Client.Services
                                 {
                                     throw new ArgumentNullException();
                                 }
-                                var responseArgs                          = (AccessTokenRefreshedEventArgs)null;
+                                AccessTokenRefreshedEventArgs responseArgs = null;
                                 var responseEventSlim                     = new ManualResetEventSlim();
-                                void EventHandler(object sender, AccessTokenRefreshedEventArgs args)
+                                void HandleAccessTokenRefreshed(object sender, AccessTokenRefreshedEventArgs args)
                                 {
                                     responseArgs = args;
                                     responseEventSlim.Set();
                                 }
-                                _apiClient.AccessTokenRefreshedResponse   += EventHandler;
+                                _apiClient.AccessTokenRefreshedResponse   += HandleAccessTokenRefreshed;
                                 try
                                 {            
                                     await _apiClient.RefreshAccessToken(GetRefreshCredentials(this.User.RefreshToken, this.User.AccessToken));
                                     responseEventSlim.Wait(TimeSpan.FromSeconds(30));
-                                    _apiClient.AccessTokenRefreshedResponse -= EventHandler;
+                                    _apiClient.AccessTokenRefreshedResponse -= HandleAccessTokenRefreshed;
                                 }
                                 catch (Exception)
                                 {
-                                    _apiClient.AccessTokenRefreshedResponse -= EventHandler;
+                                    _apiClient.AccessTokenRefreshedResponse -= HandleAccessTokenRefreshed;
                                     throw;
                                 }
 
@@ -361,9 +361,9 @@ namespace CyviNor.Client.Services
         public async Task ChangePassword(string currentPassword, string newPassword)
         {
             var response = new TaskCompletionSource<ChangePasswordResponseEventArgs>();
-            void EventHandler(object sender, ChangePasswordResponseEventArgs args) => response.TrySetResult(args);
+            void HandleChangePasswordResponse(object sender, ChangePasswordResponseEventArgs args) => response.TrySetResult(args);
 
-            _apiClient.ChangePasswordResponse += EventHandler;
+            _apiClient.ChangePasswordResponse += HandleChangePasswordResponse;
             try
             {
                 await _apiClient.ChangePassword(new Dictionary<string, object>
@@ -376,7 +376,7 @@ namespace CyviNor.Client.Services
             }
             finally
             {
-                _apiClient.ChangePasswordResponse -= EventHandler;
+                _apiClient.ChangePasswordResponse -= HandleChangePasswordResponse;
             }
 
             var responseArgs = response.Task.IsCompleted ? response.Task.Result : null;
