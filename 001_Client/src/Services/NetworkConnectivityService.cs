@@ -50,12 +50,12 @@ namespace CyviNor.Client.Services
 
             _connected = true;
             // Create our deferred action to avoid high volume of events from Windows
-            _updateAction = DeferredAction.Create(_UpdateAction);
+            _updateAction = DeferredAction.Create(UpdateConnectivity);
 
             NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
             NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
 
-            _UpdateAction();
+            UpdateConnectivity();
         }
 
         private void OnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
@@ -68,7 +68,7 @@ namespace CyviNor.Client.Services
             _updateAction.Defer(TimeSpan.FromSeconds(2));
         }
 
-        private void _UpdateAction()
+        private void UpdateConnectivity()
         {
             UpdateConnectivityTask();
         }
@@ -91,17 +91,14 @@ namespace CyviNor.Client.Services
             return task;
         }
 
-        private bool _GetConnectedState()
+        private bool GetConnectedState()
         {
-            int desc;
-            var connected = InternetGetConnectedState(out desc, 0);
-
-            return connected;
+            return InternetGetConnectedState(out _, 0);
         }
 
         private bool TestConnectivity()
         {
-            var connected = _GetConnectedState();
+            var connected = GetConnectedState();
             if(!connected) return connected;
 
             var pingTest = false;
