@@ -10,8 +10,8 @@ namespace CyviNor.Client.Services
 
         private ulong _pastBytesUp;
         private ulong _pastBytesDown;
-        private ulong _totalBytesUp;
-        private ulong _totalBytesDown;
+        private ulong _startBytesUp;
+        private ulong _startBytesDown;
         private bool _firstRun;
         private NLog.Logger log;
 
@@ -34,8 +34,8 @@ namespace CyviNor.Client.Services
         {
             if (_firstRun)
             {
-                _totalBytesUp = e.BytesTransmitted;
-                _totalBytesDown = e.BytesReceived;
+                _startBytesUp = e.BytesTransmitted;
+                _startBytesDown = e.BytesReceived;
 
                 _pastBytesUp = 0;
                 _pastBytesDown = 0;
@@ -44,8 +44,8 @@ namespace CyviNor.Client.Services
                 return;
             }
 
-            ulong downloadDiff = e.BytesReceived - _totalBytesDown - _pastBytesDown;
-            ulong uploadDiff = e.BytesTransmitted - _totalBytesUp - _pastBytesUp;
+            ulong downloadDiff = e.BytesReceived - _startBytesDown - _pastBytesDown;
+            ulong uploadDiff = e.BytesTransmitted - _startBytesUp - _pastBytesUp;
 
             // Something ain't right
             if (uploadDiff > 125000000 || downloadDiff > 125000000)
