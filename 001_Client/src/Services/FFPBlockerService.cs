@@ -372,27 +372,27 @@ namespace CyviNor.Client.Services
                 filterName = "IPv6";
             }
 
-            FFPFilter allowtDNSStartupRenewalProcessFilter = new FFPFilter($"CyviNor Client (Apr 23 '18) - Allow DNS Renewal Process ({filterName})", FilterAction.Allow, 5);
+            FFPFilter allowDNSRenewalPort67Filter = new FFPFilter($"CyviNor Client (Apr 23 '18) - Allow DNS Renewal Process ({filterName})", FilterAction.Allow, 5);
 
-            allowtDNSStartupRenewalProcessFilter.IPVersion = filterIPVer;
+            allowDNSRenewalPort67Filter.IPVersion = filterIPVer;
 
-            allowtDNSStartupRenewalProcessFilter.AddPortCondition(67);
+            allowDNSRenewalPort67Filter.AddPortCondition(67);
 
-            FFPFilter allowtDNSStartupRenewalProcessFilter6 = new FFPFilter($"CyviNor Client (Apr 23 '18) - Allow DNS Renewal Process Port 68 ({filterName})", FilterAction.Allow, 5);
+            FFPFilter allowDNSRenewalPort68Filter = new FFPFilter($"CyviNor Client (Apr 23 '18) - Allow DNS Renewal Process Port 68 ({filterName})", FilterAction.Allow, 5);
 
-            allowtDNSStartupRenewalProcessFilter6.IPVersion = filterIPVer;
+            allowDNSRenewalPort68Filter.IPVersion = filterIPVer;
 
-            allowtDNSStartupRenewalProcessFilter6.AddPortCondition(68);
+            allowDNSRenewalPort68Filter.AddPortCondition(68);
 
             if (enable)
             {
-                AddFilter(allowtDNSStartupRenewalProcessFilter);
-                AddFilter(allowtDNSStartupRenewalProcessFilter6);
+                AddFilter(allowDNSRenewalPort67Filter);
+                AddFilter(allowDNSRenewalPort68Filter);
             }
             else
             {
-                RemoveFilter(allowtDNSStartupRenewalProcessFilter);
-                RemoveFilter(allowtDNSStartupRenewalProcessFilter6);
+                RemoveFilter(allowDNSRenewalPort67Filter);
+                RemoveFilter(allowDNSRenewalPort68Filter);
             }
         }
 
