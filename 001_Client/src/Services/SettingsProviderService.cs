@@ -629,7 +629,7 @@ namespace CyviNor.Client.Services
                 {
                     // An enabled task means the app launches on startup
                     _launchOnStartup = true;
-                    if (task.Definition.Actions.Any(x => x is ExecAction ? ((ExecAction) x).Arguments.Contains($"{SettingsConstants.ApplicationStartupModeHide}") : false)) _hideOnStartup = true;
+                    if (task.Definition.Actions.Any(x => x is ExecAction execAction && execAction.Arguments.Contains(SettingsConstants.ApplicationStartupModeHide))) _hideOnStartup = true;
                 }
             }
         }
