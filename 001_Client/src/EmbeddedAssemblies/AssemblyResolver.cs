@@ -20,8 +20,7 @@ namespace EmbeddedAssemblies
             if (!initialized)
             {
                 initialized = true;
-                AppDomain currentDomain = AppDomain.CurrentDomain;
-                currentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
+                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
             }
         }
 
