@@ -10,9 +10,9 @@ namespace CyviNor.Client.Loader
 		internal delegate void ProxyDelegate(object o);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void InitializeDelegates(int typemdt)
+		internal static void InitializeDelegates(int typeRowId)
 		{
-			var localType = module.ResolveType(0x2000000 + typemdt);
+			var localType = module.ResolveType(0x2000000 + typeRowId);
 			foreach (var fieldInfo in localType.GetFields())
 			{
 				var methodInfo = (MethodInfo)module.ResolveMethod(fieldInfo.MetadataToken + 0x06000000);
