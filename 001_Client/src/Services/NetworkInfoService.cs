@@ -81,7 +81,7 @@ namespace CyviNor.Client.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RefreshData()
         {
-            if (_currentlyCheckingIP == false || (_vpnService.ConnectionStatus != VpnConnectionStatus.Connected && _vpnService.ConnectionStatus != default(VpnConnectionStatus)))
+            if (_currentlyCheckingIP == false || (_vpnService.ConnectionStatus != VpnConnectionStatus.Connected && _vpnService.ConnectionStatus != VpnConnectionStatus.Idle))
                 _currentlyCheckingIP = true;
             else
                 return;
