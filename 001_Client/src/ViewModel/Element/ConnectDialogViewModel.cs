@@ -113,9 +113,9 @@ namespace CyviNor.Client.ViewModel.Element {
         private void SetDialogMessage(object target) {
             if (target is ZALNEVEL.Data.Entity.Server) {
                 var server = (ZALNEVEL.Data.Entity.Server)target;
-                var scheduledmaintenancedate = server.ScheduledMaintenanceDate == DateTime.MinValue ? (TimeSpan?)null : server.ScheduledMaintenanceDate - DateTime.Now;
+                var timeUntilMaintenance = server.ScheduledMaintenanceDate == DateTime.MinValue ? (TimeSpan?)null : server.ScheduledMaintenanceDate - DateTime.Now;
 
-                if (scheduledmaintenancedate != null && ((TimeSpan)scheduledmaintenancedate).TotalHours > 0 && ((TimeSpan)scheduledmaintenancedate).TotalHours <= 6) {
+                if (timeUntilMaintenance != null && ((TimeSpan)timeUntilMaintenance).TotalHours > 0 && ((TimeSpan)timeUntilMaintenance).TotalHours <= 6) {
                     DialogMessage = CyviNor.Client.Resources.Strings.MAINTENANCE_SOON_TEXT;
                 } else if (server.Capacity >= 85) {
                     DialogMessage =  CyviNor.Client.Resources.Strings.LOAD_DIALOG_TEXT;
