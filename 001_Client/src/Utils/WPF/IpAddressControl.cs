@@ -13,11 +13,11 @@ namespace CyviNor.Client.Utils.WPF
         public IpAddressControl()
         {
             PreviewTextInput += TextBoxBase_OnPreviewTextInput;
-            PreviewKeyDown += HandleHandledKeyDown;
+            PreviewKeyDown += SuppressSpaceKeyDown;
             DataObject.AddPastingHandler(this, PastingHandler);
         }
 
-        public void HandleHandledKeyDown(object sender, RoutedEventArgs e)
+        public void SuppressSpaceKeyDown(object sender, RoutedEventArgs e)
         {
             var keyArgs = e as KeyEventArgs;
             if (keyArgs != null && keyArgs.Key == Key.Space)
@@ -26,8 +26,8 @@ namespace CyviNor.Client.Utils.WPF
 
         private static bool VerifyAddress(string str)
         {
-            Regex R = new Regex("^[.0-9]+$", (RegexOptions.IgnoreCase | RegexOptions.Compiled));
-            if (!R.Match(str).Success)
+            Regex regex = new Regex("^[.0-9]+$", (RegexOptions.IgnoreCase | RegexOptions.Compiled));
+            if (!regex.Match(str).Success)
                 return false;
             else
                 return true;
@@ -225,17 +225,17 @@ namespace CyviNor.Client.Utils.WPF
             RelocateCaret(e, textBox.CaretIndex, delta, textBox);
         }
 
-        private bool CheckSegment(string v, out bool out1)
+        private bool CheckSegment(string address, out bool justShiftPeriods)
         {
-            out1 = false;
+            justShiftPeriods = false;
 
-            var split = v.Split(new[] { '.' });
+            var split = address.Split(new[] { '.' });
             var i = 0;
             foreach (var segment in split)
             {
                 if (!string.IsNullOrEmpty(segment) && int.Parse(segment) > 255)
                 {
-                    if (i < 3) out1 = true;
+                    if (i < 3) justShiftPeriods = true;
                     return false;
                 }
 
