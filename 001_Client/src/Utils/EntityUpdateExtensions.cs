@@ -3,7 +3,6 @@ namespace CyviNor.Client.Utils {
     using System.Data.Entity;
     using System.Collections.Generic;
     using System.Linq;
-    using glo=global::System.Linq.Expressions;
     using ZALNEVEL.Data;
     using ZALNEVEL.Data.Entity;
     

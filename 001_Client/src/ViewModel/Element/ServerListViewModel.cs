@@ -4,7 +4,6 @@ namespace CyviNor.Client.ViewModel.Element {
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using glo=global::System.Linq.Expressions;
     using System.Windows;
     using System.Windows.Data;
     using System.Windows.Input;
