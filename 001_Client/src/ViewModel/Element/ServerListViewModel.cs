@@ -232,9 +232,9 @@ namespace CyviNor.Client.ViewModel.Element {
                 case ServerSortType.COUNTRY:
                     return city.Country.Name;
                 case ServerSortType.LOAD:
-                    return ((System.IComparable)(city.Servers.Average(s => s.Capacity)));
+                    return city.Servers.Average(s => s.Capacity);
                 case ServerSortType.FAVORITE:
-                    return ((System.IComparable)(city.IsFavorite));
+                    return city.IsFavorite;
                 case ServerSortType.PING:
                     return (city.PingResponseTime ?? int.MaxValue);
                 default:
