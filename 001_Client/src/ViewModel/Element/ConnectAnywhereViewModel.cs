@@ -203,7 +203,7 @@ namespace CyviNor.Client.ViewModel.Element
             CurrentLocation = Strings.LABEL_LOCATING;
 
             _serverProviderService = serverProviderService;
-            _serverProviderService.PropertyChanged += SelectionService_PropertyChanged;
+            _serverProviderService.PropertyChanged += ServerProviderService_PropertyChanged;
             VpnConnectionStatusChangeEvent += ConnectAnywhereViewModel_StatusChangeEvent;
             networkInfoService.PropertyChanged += NetworkInfoService_PropertyChanged;
             ButtonForeground = (SolidColorBrush)Application.Current.Resources["AccentLightDarkBlue"];
@@ -240,7 +240,7 @@ namespace CyviNor.Client.ViewModel.Element
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void SelectionService_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void ServerProviderService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (sender is ServerProviderService)
             {
