@@ -78,7 +78,7 @@ namespace CyviNor.Client.ViewModel.Element {
 			CurrentIp = ( sender as INetworkInfoService )?.CurrentAddress.ToString();
 		}
 
-		private void OnVpnConnected(object sender, EventArgs a ) {
+		private void OnVpnConnected(object sender, EventArgs eventArgs ) {
 			if ( ! IsVpnConnected && !IsVpnDisconnected ) {
 				CurrentIp = Strings.LABEL_LOCATING;
 			}

@@ -25,26 +25,26 @@ namespace CyviNor.Client.ViewModel.Page
             _defaultLogger = LogManager.GetLogger("QUICK_CONNECT_PAGE_VIEW_MODEL");
             _serverProviderService = serverProviderService;
             _settingsProviderService = settingsProviderService;
-            _serverProviderService.Countries.CollectionChanged += (a, b) =>
+            _serverProviderService.Countries.CollectionChanged += (sender, e) =>
             {
                 RaisePropertyChanged("CityList");
                 RaisePropertyChanged("ServerList");
             };
-            _serverProviderService.PropertyChanged += (a, b) =>
+            _serverProviderService.PropertyChanged += (sender, e) =>
             {
-                if (b.PropertyName == "SelectedCountry")
+                if (e.PropertyName == "SelectedCountry")
                 {
                     RaisePropertyChanged("CityList");
                 }
-                if (b.PropertyName == "SelectedCity")
+                if (e.PropertyName == "SelectedCity")
                 {
                     RaisePropertyChanged("ServerList");
                 }
             };
 
-            VpnConnectionStatusChangeEvent += (a, b) =>
+            VpnConnectionStatusChangeEvent += (sender, e) =>
             {
-                switch (b.Status)
+                switch (e.Status)
                 {
                     // Update switch button state
                     case VpnConnectionStatus.Disconnected:
@@ -80,7 +80,7 @@ namespace CyviNor.Client.ViewModel.Page
             }
             if (!string.IsNullOrEmpty(_settingsProviderService.LastConnectedCountry))
             {
-                lastConnectedCountry = _serverProviderService.Countries.Where(cnt => { return !cnt.IsHidden; })
+                lastConnectedCountry = _serverProviderService.Countries.Where(country => { return !country.IsHidden; })
                     .FirstOrDefault(a => a.CountryCode == _settingsProviderService.LastConnectedCountry);
             }
             if (lastConnectedCountry != null)
