@@ -36,7 +36,7 @@ namespace CyviNor.Client.ViewModel.Page
 		private readonly ISettingsProviderService _settingsProviderService;
 		private bool _rememberMe;
 
-		private int _counter;
+		private int _failedAuthenticationCount;
 
 		private bool _smallWindow;
 		private bool _error_set;
@@ -187,10 +187,10 @@ namespace CyviNor.Client.ViewModel.Page
 		{
 			if (exceptionEventArgs.Error is ApiAuthenticationException)
 			{
-				_counter++;
-				if (_counter >= 3)
+				_failedAuthenticationCount++;
+				if (_failedAuthenticationCount >= 3)
 				{
-					_counter = 0;
+					_failedAuthenticationCount = 0;
 
 					if (Application.Current.MainWindow is SimpleWindow)
 					{
