@@ -131,7 +131,7 @@ namespace CyviNor.Client.ViewModel.Page
 		{
 			try
 			{
-				var ip = System.Net.IPAddress.Parse(PrimaryDns);
+				System.Net.IPAddress.Parse(PrimaryDns);
 				SettingService.PrimaryDns = PrimaryDns;
 				PrimaryDnsBorder = (SolidColorBrush) Application.Current.Resources["Border1"];
 			}
@@ -142,7 +142,7 @@ namespace CyviNor.Client.ViewModel.Page
 
 			try
 			{
-				var check = System.Net.IPAddress.Parse(SecondaryDns);
+				System.Net.IPAddress.Parse(SecondaryDns);
 				SettingService.SecondaryDns = SecondaryDns;
 				SecondaryDnsBorder = (SolidColorBrush) Application.Current.Resources["Border1"];
 			}
