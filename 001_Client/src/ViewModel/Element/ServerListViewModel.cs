@@ -4,7 +4,6 @@ namespace CyviNor.Client.ViewModel.Element {
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using glo=global::System.Linq.Expressions;
     using System.Windows;
     using System.Windows.Data;
     using System.Windows.Input;
@@ -233,9 +232,9 @@ namespace CyviNor.Client.ViewModel.Element {
                 case ServerSortType.COUNTRY:
                     return city.Country.Name;
                 case ServerSortType.LOAD:
-                    return ((System.IComparable)(city.Servers.Average(s => s.Capacity)));
+                    return city.Servers.Average(s => s.Capacity);
                 case ServerSortType.FAVORITE:
-                    return ((System.IComparable)(city.IsFavorite));
+                    return city.IsFavorite;
                 case ServerSortType.PING:
                     return (city.PingResponseTime ?? int.MaxValue);
                 default:
