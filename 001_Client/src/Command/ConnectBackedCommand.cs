@@ -3,7 +3,6 @@ using CyviNor.Client.Services;
 using CyviNor.Client.ViewModel.Element;
 using NLog;
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using ZALNEVEL.Vpn;
 
@@ -18,20 +17,17 @@ namespace CyviNor.Client.Command
 
         public event EventHandler CanExecuteChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ConnectBackedCommand(IVpnService vpnService)
         {
             log = LogManager.GetLogger("CyviNorWPF.Command.ConnectBackedCommand");
             this.vpnService = vpnService;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanExecute(object parameter)
         {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Execute(object parameter)
         {
             log.Info("Connect backtracked command requested by user.");

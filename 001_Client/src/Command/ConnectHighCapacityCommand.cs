@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System;
 using System.Windows.Input;
 using NLog;
@@ -17,20 +16,17 @@ namespace CyviNor.Client.Command
 
         public event EventHandler CanExecuteChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ConnectHighCapacityCommand(IVpnService vpnService)
         {
             log = LogManager.GetLogger("CyviNorWPF.Command.ConnectHighCapacityCommand");
             this.vpnService = vpnService;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanExecute(object parameter)
         {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Execute(object parameter)
         {
             var highLoadViewModel = SimpleIoc.Default.GetInstance<HighLoadViewModel>();

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System;
 using System.Windows.Input;
 using NLog;
@@ -16,20 +15,17 @@ namespace CyviNor.Client.Command
 
         public event EventHandler CanExecuteChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ConnectSpecificCommand(IVpnService vpnService)
         {
             log = LogManager.GetLogger("CyviNorWPF.Command.ConnectSpecificCommand");
             this.vpnService = vpnService;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanExecute(object parameter)
         {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Execute(object parameter)
         {
             if (parameter is ServerConfiguration configuration)

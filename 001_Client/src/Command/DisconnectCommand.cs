@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System;
 using System.Windows.Input;
 using NLog;
@@ -17,7 +16,6 @@ namespace CyviNor.Client.Command
 
         public event EventHandler CanExecuteChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DisconnectCommand(IVpnService vpnService)
         {
             log = LogManager.GetLogger("CyviNorWPF.Command.DisconnectCommand");
@@ -25,13 +23,11 @@ namespace CyviNor.Client.Command
             this.vpnService = vpnService;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanExecute(object parameter)
         {
             return canExecuteCommand;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public async void Execute(object parameter)
         {
             canExecuteCommand = false;

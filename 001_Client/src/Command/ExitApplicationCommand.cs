@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System;
 using System.Windows.Input;
 
@@ -9,20 +8,17 @@ namespace CyviNor.Client.Command
 
         public event EventHandler CanExecuteChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanExecute(object parameter)
         {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Execute(object parameter)
         {
             System.Windows.Application.Current?.MainWindow?.Close();
             System.Windows.Application.Current?.Shutdown();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ExitApplicationCommand()
         {
         }

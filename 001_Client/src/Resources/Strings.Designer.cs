@@ -18,7 +18,6 @@ namespace CyviNor.Client.Resources {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal Strings() {
         }
         
@@ -27,7 +26,6 @@ namespace CyviNor.Client.Resources {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         public static global::System.Resources.ResourceManager ResourceManager {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 if ((resourceMan == null)) {
                     resourceMan = new global::System.Resources.ResourceManager("CyviNor.Client.Resources.Strings", typeof(Strings).Assembly);
@@ -42,1299 +40,1113 @@ namespace CyviNor.Client.Resources {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         public static global::System.Globalization.CultureInfo Culture {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return resourceCulture;
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 resourceCulture = value;
             }
         }
         
         public static string ACCOUNT_PAGE_ACCOUNT_STATUS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_ACCOUNT_STATUS", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_CHANGE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_CHANGE", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_CURRENT_TIER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_CURRENT_TIER", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_EMAIL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_EMAIL", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_PASSWORD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_PASSWORD", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_PORTAL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_PORTAL", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_RENEWAL_DATE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_RENEWAL_DATE", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_RENEWAL_TYPE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_RENEWAL_TYPE", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_TAB_ACCOUNT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_TAB_ACCOUNT", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_TAB_BILLING {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_TAB_BILLING", Culture);
             }
         }
         
         public static string ACCOUNT_PAGE_TAB_SUBSCRIPTION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_PAGE_TAB_SUBSCRIPTION", Culture);
             }
         }
         
         public static string ACCOUNT_STATUS_ACTIVE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_STATUS_ACTIVE", Culture);
             }
         }
         
         public static string ACCOUNT_STATUS_EXPIRED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_STATUS_EXPIRED", Culture);
             }
         }
         
         public static string ACCOUNT_STATUS_UNKNOWN {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ACCOUNT_STATUS_UNKNOWN", Culture);
             }
         }
         
         public static string AUTH_FAILED_SIMPLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("AUTH_FAILED_SIMPLE", Culture);
             }
         }
         
         public static string BRAND_NAME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("BRAND_NAME", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_CANCEL_CHANGES {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_CANCEL_CHANGES", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_CHANGE_PASSWORD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_CHANGE_PASSWORD", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_CONFIRM_NEW_PASSWORD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_CONFIRM_NEW_PASSWORD", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_CURRENT_PASSWORD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_CURRENT_PASSWORD", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_NEW_PASSWORD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_NEW_PASSWORD", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_PASSWORDS_DO_NOT_MATCH {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_PASSWORDS_DO_NOT_MATCH", Culture);
             }
         }
         
         public static string CHANGE_PASSWORD_DIALOG_SAVE_CHANGES {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CHANGE_PASSWORD_DIALOG_SAVE_CHANGES", Culture);
             }
         }
         
         public static string CLIENT_OS_STRING_FORMAT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CLIENT_OS_STRING_FORMAT", Culture);
             }
         }
         
         public static string CLIENT_VERSION_STRING_FORMAT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CLIENT_VERSION_STRING_FORMAT", Culture);
             }
         }
         
         public static string CLOSE_DIALOG_EXPLANATION_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CLOSE_DIALOG_EXPLANATION_TEXT", Culture);
             }
         }
         
         public static string CLOSE_DIALOG_HIDE_BUTTON {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CLOSE_DIALOG_HIDE_BUTTON", Culture);
             }
         }
         
         public static string CLOSE_DIALOG_QUIT_BUTTON {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CLOSE_DIALOG_QUIT_BUTTON", Culture);
             }
         }
         
         public static string CLOSE_DIALOG_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CLOSE_DIALOG_TITLE", Culture);
             }
         }
         
         public static string CONNECT_DIALOG_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CONNECT_DIALOG_TEXT", Culture);
             }
         }
         
         public static string CONNECTANYWHERE_CONNECT_TO {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CONNECTANYWHERE_CONNECT_TO", Culture);
             }
         }
         
         public static string CONNECTANYWHERE_CONNECTED_TO {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CONNECTANYWHERE_CONNECTED_TO", Culture);
             }
         }
         
         public static string CORRUPT_SETTINGS_EXCEPTION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CORRUPT_SETTINGS_EXCEPTION", Culture);
             }
         }
         
         public static string ERROR {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR", Culture);
             }
         }
         
         public static string ERROR_AUTH_NO_CONNECTION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_AUTH_NO_CONNECTION", Culture);
             }
         }
         
         public static string ERROR_AUTH_SERVER_FAILED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_AUTH_SERVER_FAILED", Culture);
             }
         }
         
         public static string ERROR_BLOCKER_NOT_LOADED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_BLOCKER_NOT_LOADED", Culture);
             }
         }
         
         public static string ERROR_BLOCKER_NOT_LOADED_STARTUP {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_BLOCKER_NOT_LOADED_STARTUP", Culture);
             }
         }
         
         public static string ERROR_BLOCKER_NOT_LOADED_STARTUP_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_BLOCKER_NOT_LOADED_STARTUP_TITLE", Culture);
             }
         }
         
         public static string ERROR_COPY_LOGS_TO_CLIPBOARD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_COPY_LOGS_TO_CLIPBOARD", Culture);
             }
         }
         
         public static string ERROR_EMPTY_USERPASS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_EMPTY_USERPASS", Culture);
             }
         }
         
         public static string ERROR_INCORRECT_USERPASS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_INCORRECT_USERPASS", Culture);
             }
         }
         
         public static string ERROR_LOG_FILE_NOT_FOUND {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ERROR_LOG_FILE_NOT_FOUND", Culture);
             }
         }
         
         public static string EXCEPTION_API_NULL_RESPONSE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("EXCEPTION_API_NULL_RESPONSE", Culture);
             }
         }
         
         public static string EXCEPTION_DEFER_ARG_NULL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("EXCEPTION_DEFER_ARG_NULL", Culture);
             }
         }
         
         public static string EXCEPTION_HIGH_LOAD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("EXCEPTION_HIGH_LOAD", Culture);
             }
         }
         
         public static string FORGOT_PASSWORD_DIALOG_MESSAGE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("FORGOT_PASSWORD_DIALOG_MESSAGE", Culture);
             }
         }
         
         public static string FORGOT_PASSWORD_DIALOG_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("FORGOT_PASSWORD_DIALOG_TITLE", Culture);
             }
         }
         
         public static string INFO_PAGE_ABOUT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("INFO_PAGE_ABOUT", Culture);
             }
         }
         
         public static string INFO_PAGE_LICENSES {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("INFO_PAGE_LICENSES", Culture);
             }
         }
         
         public static string INFO_PAGE_TERMS_OF_SERVICE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("INFO_PAGE_TERMS_OF_SERVICE", Culture);
             }
         }
         
         public static string CYVINOR_COM {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CYVINOR_COM", Culture);
             }
         }
         
         public static string CYVINOR_UPDATER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("CYVINOR_UPDATER", Culture);
             }
         }
         
         public static string LABEL_BEST_CITY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LABEL_BEST_CITY", Culture);
             }
         }
         
         public static string LABEL_BEST_SERVER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LABEL_BEST_SERVER", Culture);
             }
         }
         
         public static string LABEL_LOCATING {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LABEL_LOCATING", Culture);
             }
         }
         
         public static string LABEL_NOT_CONNECTED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LABEL_NOT_CONNECTED", Culture);
             }
         }
         
         public static string LAST_LOGGED_IN_USER_FILE_NAME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LAST_LOGGED_IN_USER_FILE_NAME", Culture);
             }
         }
         
         public static string LAST_LOGGED_IN_USER_NEW_FILE_NAME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LAST_LOGGED_IN_USER_NEW_FILE_NAME", Culture);
             }
         }
         
         public static string LAST_LOGGED_IN_USER_PASSWORD_KEY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LAST_LOGGED_IN_USER_PASSWORD_KEY", Culture);
             }
         }
         
         public static string LAST_LOGGED_IN_USER_SECTION_KEY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LAST_LOGGED_IN_USER_SECTION_KEY", Culture);
             }
         }
         
         public static string LAST_LOGGED_IN_USER_USERNAME_KEY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LAST_LOGGED_IN_USER_USERNAME_KEY", Culture);
             }
         }
         
         public static string LOAD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOAD", Culture);
             }
         }
         
         public static string LOAD_DIALOG_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOAD_DIALOG_TEXT", Culture);
             }
         }
         
         public static string LOAD_DIALOG_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOAD_DIALOG_TITLE", Culture);
             }
         }
         
         public static string LOG_DATE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOG_DATE", Culture);
             }
         }
         
         public static string LOG_FILE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOG_FILE", Culture);
             }
         }
         
         public static string LOG_LEVEL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOG_LEVEL", Culture);
             }
         }
         
         public static string LOG_MESSAGE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOG_MESSAGE", Culture);
             }
         }
         
         public static string LOG_NAME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOG_NAME", Culture);
             }
         }
         
         public static string LOGGER_NAME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGGER_NAME", Culture);
             }
         }
         
         public static string LOGGING_IN {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGGING_IN", Culture);
             }
         }
         
         public static string LOGIN_LOGIN_BUTTON {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGIN_LOGIN_BUTTON", Culture);
             }
         }
         
         public static string LOGIN_PASSWORD_WATERMARK {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGIN_PASSWORD_WATERMARK", Culture);
             }
         }
         
         public static string LOGIN_REMEMBER_ME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGIN_REMEMBER_ME", Culture);
             }
         }
         
         public static string LOGIN_SAVED_CREDENTIALS_INVALID {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGIN_SAVED_CREDENTIALS_INVALID", Culture);
             }
         }
         
         public static string LOGIN_SIGNUP_BUTTON {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGIN_SIGNUP_BUTTON", Culture);
             }
         }
         
         public static string LOGIN_USERNAME_WATERMARK {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGIN_USERNAME_WATERMARK", Culture);
             }
         }
         
         public static string logMsgAttemptingToAuthenticate {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgAttemptingToAuthenticate", Culture);
             }
         }
         
         public static string logMsgAuthenticationFailedAllowingLogin {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgAuthenticationFailedAllowingLogin", Culture);
             }
         }
         
         public static string logMsgLastLoggedInUserFileCorrupted {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgLastLoggedInUserFileCorrupted", Culture);
             }
         }
         
         public static string logMsgLastLoggedInUserFileCredentialsUnexpectedlyEmpty {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgLastLoggedInUserFileCredentialsUnexpectedlyEmpty", Culture);
             }
         }
         
         public static string logMsgUnexpectedlyNullArgs {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgUnexpectedlyNullArgs", Culture);
             }
         }
         
         public static string logMsgUserLoggedIn {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgUserLoggedIn", Culture);
             }
         }
         
         public static string logMsgUserLoggedOut {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logMsgUserLoggedOut", Culture);
             }
         }
         
         public static string LOGOUT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGOUT", Culture);
             }
         }
         
         public static string LOGOUT_DIALOG_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGOUT_DIALOG_TEXT", Culture);
             }
         }
         
         public static string LOGOUT_DIALOG_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGOUT_DIALOG_TITLE", Culture);
             }
         }
         
         public static string LOGS_COPY_LOGS_TO_CLIPBOARD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGS_COPY_LOGS_TO_CLIPBOARD", Culture);
             }
         }
         
         public static string LOGS_OPEN_APPLICATION_LOG {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGS_OPEN_APPLICATION_LOG", Culture);
             }
         }
         
         public static string LOGS_OPEN_OPENVPN_LOG {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("LOGS_OPEN_OPENVPN_LOG", Culture);
             }
         }
         
         public static string logUpdatingLastLoggedInUser {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logUpdatingLastLoggedInUser", Culture);
             }
         }
         
         public static string logUserProviderServiceName {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("logUserProviderServiceName", Culture);
             }
         }
         
         public static string MAINTENANCE_SOON_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("MAINTENANCE_SOON_TEXT", Culture);
             }
         }
         
         public static string MAINTENANCE_SOON_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("MAINTENANCE_SOON_TITLE", Culture);
             }
         }
         
         public static string MODAL_WINDOW_CONNECTING {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("MODAL_WINDOW_CONNECTING", Culture);
             }
         }
         
         public static string MODAL_WINDOW_DISCONNECTING {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("MODAL_WINDOW_DISCONNECTING", Culture);
             }
         }
         
         public static string NO {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("NO", Culture);
             }
         }
         
         public static string OFF {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("OFF", Culture);
             }
         }
         
         public static string ON {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ON", Culture);
             }
         }
         
         public static string ONBOARDING_BUTTON_BACK {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_BUTTON_BACK", Culture);
             }
         }
         
         public static string ONBOARDING_BUTTON_DONE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_BUTTON_DONE", Culture);
             }
         }
         
         public static string ONBOARDING_BUTTON_NEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_BUTTON_NEXT", Culture);
             }
         }
         
         public static string ONBOARDING_BUTTON_SKIP {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_BUTTON_SKIP", Culture);
             }
         }
         
         public static string ONBOARDING_BUTTON_TUTORIAL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_BUTTON_TUTORIAL", Culture);
             }
         }
         
         public static string ONBOARDING_CONNECT_TO {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_CONNECT_TO", Culture);
             }
         }
         
         public static string ONBOARDING_IPADDRESS_CENTER_TEXT1 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_IPADDRESS_CENTER_TEXT1", Culture);
             }
         }
         
         public static string ONBOARDING_IPADDRESS_CENTER_TEXT2 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_IPADDRESS_CENTER_TEXT2", Culture);
             }
         }
         
         public static string ONBOARDING_IPADDRESS_CENTER_TEXT3 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_IPADDRESS_CENTER_TEXT3", Culture);
             }
         }
         
         public static string ONBOARDING_QUICKCONNECT_CENTER_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_QUICKCONNECT_CENTER_TEXT", Culture);
             }
         }
         
         public static string ONBOARDING_QUICKCONNECT_COUNTRY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_QUICKCONNECT_COUNTRY", Culture);
             }
         }
         
         public static string ONBOARDING_START_CENTER_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_START_CENTER_TEXT", Culture);
             }
         }
         
         public static string ONBOARDING_SWITCH_CENTER_TEXT1 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_SWITCH_CENTER_TEXT1", Culture);
             }
         }
         
         public static string ONBOARDING_SWITCH_CENTER_TEXT2 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_SWITCH_CENTER_TEXT2", Culture);
             }
         }
         
         public static string ONBOARDING_SWITCH_CENTER_TEXT3 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_SWITCH_CENTER_TEXT3", Culture);
             }
         }
         
         public static string ONBOARDING_VIEW_CENTER_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_VIEW_CENTER_TEXT", Culture);
             }
         }
         
         public static string ONBOARDING_VISIBLE_LOCATION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_VISIBLE_LOCATION", Culture);
             }
         }
         
         public static string ONBOARDING_WELCOME_CENTER_TEXT1 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_WELCOME_CENTER_TEXT1", Culture);
             }
         }
         
         public static string ONBOARDING_WELCOME_CENTER_TEXT2 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_WELCOME_CENTER_TEXT2", Culture);
             }
         }
         
         public static string ONBOARDING_WELCOME_CENTER_TEXT3 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_WELCOME_CENTER_TEXT3", Culture);
             }
         }
         
         public static string ONBOARDING_WELCOME_CENTER_TEXT4 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_WELCOME_CENTER_TEXT4", Culture);
             }
         }
         
         public static string ONBOARDING_WELCOME_CENTER_TEXT5 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_WELCOME_CENTER_TEXT5", Culture);
             }
         }
         
         public static string ONBOARDING_WELCOME_CENTER_TEXT6 {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("ONBOARDING_WELCOME_CENTER_TEXT6", Culture);
             }
         }
         
         public static string OPENVPN_FOLDER_NAME {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("OPENVPN_FOLDER_NAME", Culture);
             }
         }
         
         public static string OPENVPN_LOG_FILE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("OPENVPN_LOG_FILE", Culture);
             }
         }
         
         public static string PING {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("PING", Culture);
             }
         }
         
         public static string PINGING_SERVERS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("PINGING_SERVERS", Culture);
             }
         }
         
         public static string POPUP_HIGH_LOAD {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("POPUP_HIGH_LOAD", Culture);
             }
         }
         
         public static string POPUP_MAINT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("POPUP_MAINT", Culture);
             }
         }
         
         public static string POPUP_MAINT_MIN {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("POPUP_MAINT_MIN", Culture);
             }
         }
         
         public static string PROGRESS_INSTALLING_DRIVER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("PROGRESS_INSTALLING_DRIVER", Culture);
             }
         }
         
         public static string SERVER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SERVER", Culture);
             }
         }
         
         public static string SERVER_SEARCH_PAGE_TAB_FILTER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SERVER_SEARCH_PAGE_TAB_FILTER", Culture);
             }
         }
         
         public static string SERVER_SEARCH_PAGE_TAB_LIST {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SERVER_SEARCH_PAGE_TAB_LIST", Culture);
             }
         }
         
         public static string SERVER_SEARCH_PAGE_TAB_MAP {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SERVER_SEARCH_PAGE_TAB_MAP", Culture);
             }
         }
         
         public static string SERVER_SEARCH_PAGE_TEXTBOX_SEARCH {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SERVER_SEARCH_PAGE_TEXTBOX_SEARCH", Culture);
             }
         }
         
         public static string SETTINGS_BUTTON_SIMPLE_MODE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_BUTTON_SIMPLE_MODE", Culture);
             }
         }
         
         public static string SETTINGS_BUTTON_SUPPORT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_BUTTON_SUPPORT", Culture);
             }
         }
         
         public static string SETTINGS_HEADER_SUPPORT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_HEADER_SUPPORT", Culture);
             }
         }
         
         public static string SETTINGS_PAGE_CONNECTION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_PAGE_CONNECTION", Culture);
             }
         }
         
         public static string SETTINGS_PAGE_GENERAL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_PAGE_GENERAL", Culture);
             }
         }
         
         public static string SETTINGS_PAGE_IP_SETTINGS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_PAGE_IP_SETTINGS", Culture);
             }
         }
         
         public static string SETTINGS_PAGE_LOGS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SETTINGS_PAGE_LOGS", Culture);
             }
         }
         
         public static string SIMPLE_MODE_CONFIG_LOG {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SIMPLE_MODE_CONFIG_LOG", Culture);
             }
         }
         
         public static string SOCIAL_FACEBOOK_URL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SOCIAL_FACEBOOK_URL", Culture);
             }
         }
         
         public static string SOCIAL_GOOGLEPLUS_URL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SOCIAL_GOOGLEPLUS_URL", Culture);
             }
         }
         
         public static string SOCIAL_TWITTER_URL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SOCIAL_TWITTER_URL", Culture);
             }
         }
         
         public static string SOCIAL_YOUTUBE_URL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SOCIAL_YOUTUBE_URL", Culture);
             }
         }
         
         public static string SPEEDTEST_PAGE_TAB_HISTORY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SPEEDTEST_PAGE_TAB_HISTORY", Culture);
             }
         }
         
         public static string SPEEDTEST_PAGE_TAB_SPEED_TEST {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SPEEDTEST_PAGE_TAB_SPEED_TEST", Culture);
             }
         }
         
         public static string STANDARD_MODE_CONFIG_LOG {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("STANDARD_MODE_CONFIG_LOG", Culture);
             }
         }
         
         public static string SUCCESS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("SUCCESS", Culture);
             }
         }
         
         public static string TAP_DIALOG_CANCEL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TAP_DIALOG_CANCEL", Culture);
             }
         }
         
         public static string TAP_DIALOG_OK {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TAP_DIALOG_OK", Culture);
             }
         }
         
         public static string TAP_DIALOG_TEXT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TAP_DIALOG_TEXT", Culture);
             }
         }
         
         public static string TAP_DIALOG_TITLE {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TAP_DIALOG_TITLE", Culture);
             }
         }
         
         public static string TAP_INSTALL_FAIL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TAP_INSTALL_FAIL", Culture);
             }
         }
         
         public static string TAP_INSTALL_SUCCESS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TAP_INSTALL_SUCCESS", Culture);
             }
         }
         
         public static string TASKBAR_CHANGE_IP {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_CHANGE_IP", Culture);
             }
         }
         
         public static string TASKBAR_CONNECT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_CONNECT", Culture);
             }
         }
         
         public static string TASKBAR_CONNECTED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_CONNECTED", Culture);
             }
         }
         
         public static string TASKBAR_CURRENT_IP {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_CURRENT_IP", Culture);
             }
         }
         
         public static string TASKBAR_DISCONNECT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_DISCONNECT", Culture);
             }
         }
         
         public static string TASKBAR_DISCONNECTED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_DISCONNECTED", Culture);
             }
         }
         
         public static string TASKBAR_EXIT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_EXIT", Culture);
             }
         }
         
         public static string TASKBAR_SHOW_WINDOW {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_SHOW_WINDOW", Culture);
             }
         }
         
         public static string TASKBAR_STATUS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_STATUS", Culture);
             }
         }
         
         public static string TASKBAR_TOOLTIP_CONNECTED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_TOOLTIP_CONNECTED", Culture);
             }
         }
         
         public static string TASKBAR_TOOLTIP_DISCONNECTED {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TASKBAR_TOOLTIP_DISCONNECTED", Culture);
             }
         }
         
         public static string TOOLTIP_TAB_ACCOUNT {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TOOLTIP_TAB_ACCOUNT", Culture);
             }
         }
         
         public static string TOOLTIP_TAB_INFORMATION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TOOLTIP_TAB_INFORMATION", Culture);
             }
         }
         
         public static string TOOLTIP_TAB_QC {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TOOLTIP_TAB_QC", Culture);
             }
         }
         
         public static string TOOLTIP_TAB_SERVERLIST {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TOOLTIP_TAB_SERVERLIST", Culture);
             }
         }
         
         public static string TOOLTIP_TAB_SETTINGS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("TOOLTIP_TAB_SETTINGS", Culture);
             }
         }
         
         public static string UNKNOWN_VPN_ERROR {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UNKNOWN_VPN_ERROR", Culture);
             }
         }
         
         public static string UPDATE_APPCAST_URL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UPDATE_APPCAST_URL", Culture);
             }
         }
         
         public static string UPDATE_DIALOG_DESCRIPTION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UPDATE_DIALOG_DESCRIPTION", Culture);
             }
         }
         
         public static string UPDATE_DIALOG_HEADER {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UPDATE_DIALOG_HEADER", Culture);
             }
         }
         
         public static string UPDATE_DIALOG_INSTALL {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UPDATE_DIALOG_INSTALL", Culture);
             }
         }
         
         public static string UPDATE_DIALOG_RELEASE_NOTES {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UPDATE_DIALOG_RELEASE_NOTES", Culture);
             }
         }
         
         public static string UPDATING_SERVERS {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("UPDATING_SERVERS", Culture);
             }
         }
         
         public static string VERSION {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("VERSION", Culture);
             }
         }
         
         public static string VPN_API_KEY {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("VPN_API_KEY", Culture);
             }
         }
         
         public static string YES {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("YES", Culture);
             }

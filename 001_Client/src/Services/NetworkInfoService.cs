@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -25,7 +24,6 @@ namespace CyviNor.Client.Services
         private IVpnService _vpnService;
         private Logger _log;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public NetworkInfoService(IVpnService vpnService)
         {
             _currentLocation = new Location();
@@ -42,7 +40,6 @@ namespace CyviNor.Client.Services
             OnAutoCheckIPEvent(this, null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnAutoCheckIPEvent(object sender, EventArgs e)
         {
             _autoCheckIpDeferred.Defer(TimeSpan.FromSeconds(5));
@@ -50,9 +47,7 @@ namespace CyviNor.Client.Services
 
         public IPAddress CurrentAddress
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _currentAddress; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (_currentAddress?.Equals(value) == false)
@@ -65,9 +60,7 @@ namespace CyviNor.Client.Services
 
         public Location CurrentLocation
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _currentLocation; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (_currentLocation != value)
@@ -78,7 +71,6 @@ namespace CyviNor.Client.Services
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RefreshData()
         {
             if (_currentlyCheckingIP == false || (_vpnService.ConnectionStatus != VpnConnectionStatus.Connected && _vpnService.ConnectionStatus != VpnConnectionStatus.Idle))
@@ -90,7 +82,6 @@ namespace CyviNor.Client.Services
                 .ContinueWith(RefreshServerWebResponse, TaskScheduler.Default).ConfigureAwait(true);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RefreshServerWebResponse(Task<string> task)
         {
             if (task.IsFaulted || task.IsCanceled || string.IsNullOrEmpty(task.Result) == true)

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using BatchedObservableCollection.Batch;
@@ -39,20 +38,16 @@ namespace CyviNor.Client.Services
 
 		public BatchedObservableCollection<Country> Countries
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get => _countries;
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set => _countries = value;
 		}
 
 		public Country SelectedCountry
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get => _selectedCountry == null
 				? Countries.FirstOrDefault()
 				: _selectedCountry;
 
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				_selectedCountry = value;
@@ -62,9 +57,7 @@ namespace CyviNor.Client.Services
 
 		public City SelectedCity
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get => _selectedCity;
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				_selectedCity = value;
@@ -74,9 +67,7 @@ namespace CyviNor.Client.Services
 
 		public Server SelectedServer
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get => _selectedServer;
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				_selectedServer = value;
@@ -89,7 +80,6 @@ namespace CyviNor.Client.Services
 		#region Constructor
 
 		/// <param name="networkConnectivityService"></param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ServerProviderService(NetworkConnectivityService networkConnectivityService)
 		{
 			_log = LogManager.GetLogger("");
@@ -101,7 +91,6 @@ namespace CyviNor.Client.Services
 
 		#region Methods
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Task RefreshFromApi(User user)
 		{
 			_log.Debug("Fetching countries, cities, and servers from CyviNor REST API.");
@@ -180,7 +169,6 @@ namespace CyviNor.Client.Services
 			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ProcessApiResult(List<Country> countries)
 		{
 			var deleted = Countries.Except(countries).ToList();
@@ -220,7 +208,6 @@ namespace CyviNor.Client.Services
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Task ReadFromDb(User user)
 		{
 			_user = user;
@@ -271,14 +258,12 @@ namespace CyviNor.Client.Services
 			return task;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void CopyDefaultDatabase(User user)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(SettingsUtil.GetUserSettingsFilePath(user.Username)));
 			File.Copy(SettingsUtil.DefaultServerSettingsFilePath, SettingsUtil.GetUserSettingsFilePath(user.Username), true);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Task CommitToDb(User user)
 		{
 			return Task.Run(() =>
@@ -320,7 +305,6 @@ namespace CyviNor.Client.Services
 			});
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Task PingAllPops()
 		{
 			var task = Task.Run(async () =>
@@ -338,7 +322,6 @@ namespace CyviNor.Client.Services
 			return task;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Task PingAllServers()
 		{
 			var task = Task.Run(async () =>
@@ -358,13 +341,11 @@ namespace CyviNor.Client.Services
 			return task;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private Task PingPrimaryCityAsync(Country country)
 		{
 			return Task.Run(() => PingCity(country.Cities.FirstOrDefault()));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private Task PingCityAsync(City city)
 		{
 			return Task.Run(() =>
@@ -374,7 +355,6 @@ namespace CyviNor.Client.Services
 			});
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void PingCity(City city)
 		{
 			if (!_connectivityService.Connected || city == null)
@@ -402,7 +382,6 @@ namespace CyviNor.Client.Services
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SortCountriesByPing()
 		{
 			// Sort by server information (country).
@@ -422,7 +401,6 @@ namespace CyviNor.Client.Services
 			});
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private Task PingServerAsync(Server server)
 		{
 			return Task.Run(() =>
@@ -463,7 +441,6 @@ namespace CyviNor.Client.Services
 		public event EventHandler DataStored;
 		#endregion
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private Dictionary<string, object> GetSignatureDictionary(User user)
 		{
 			return new Dictionary<string, object>
@@ -472,7 +449,6 @@ namespace CyviNor.Client.Services
 			};
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Dispose()
 		{
 			if (_user != null)

@@ -9,16 +9,12 @@ namespace CyviNor.Client.Utils {
     
     public static class EntityUpdateExtensions {
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Merge(this ZALNEVEL.Data.Entity.ServerConfiguration configuration, ZALNEVEL.Data.Entity.ServerConfiguration newConfiguration) {
             configuration.Capacity = newConfiguration.Capacity;
             configuration.ScrambleWord = newConfiguration.ScrambleWord;
             configuration.IsHidden = newConfiguration.IsHidden;
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Merge(this ZALNEVEL.Data.Entity.Server server, ZALNEVEL.Data.Entity.Server newServer) {
             server.IsHidden = newServer.IsHidden;
             server.IPAddress = newServer.IPAddress;
@@ -47,8 +43,6 @@ namespace CyviNor.Client.Utils {
             }
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Merge(this ZALNEVEL.Data.Entity.City city, ZALNEVEL.Data.Entity.City newCity) {
             city.IsHidden = newCity.IsHidden;
             foreach (ZALNEVEL.Data.Entity.Server server in city.Servers.Except(newCity.Servers).ToList()) {
@@ -70,8 +64,6 @@ namespace CyviNor.Client.Utils {
             }
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Merge(this ZALNEVEL.Data.Entity.Country country, ZALNEVEL.Data.Entity.Country newCountry) {
             country.IsHidden = newCountry.IsHidden;
             foreach (ZALNEVEL.Data.Entity.City city in country.Cities.Except(newCountry.Cities).ToList()) {

@@ -1,7 +1,6 @@
 using CyviNor.Client.Data.Entity;
 using SQLite.CodeFirst;
 using System.Data.Entity;
-using System.Runtime.CompilerServices;
 
 namespace CyviNor.Client.Data.Context
 {
@@ -11,17 +10,14 @@ namespace CyviNor.Client.Data.Context
 
         public DbSet<Settings> Settings { get; set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ClientSettingsContext()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ClientSettingsContext(string nameOrConnectionString) : base(nameOrConnectionString)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             Database.SetInitializer(new SqliteCreateDatabaseIfNotExists<ClientSettingsContext>(modelBuilder));

@@ -7,7 +7,6 @@ using CyviNor.Utilities;
 using LiveCharts;
 using LiveCharts.Configurations;
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 using ZALNEVEL.Vpn;
@@ -98,7 +97,6 @@ namespace CyviNor.Client.ViewModel.Element
         DispatcherTimer _timer;
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BandwidthGraphViewModel(IVpnService vpnService, IBandwidthMonitorService bandwidthService)
             : base(vpnService)
         {
@@ -128,7 +126,6 @@ namespace CyviNor.Client.ViewModel.Element
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void GraphTimerTick(object sender, EventArgs e)
         {
             if (IsVpnDisconnected)
@@ -148,7 +145,6 @@ namespace CyviNor.Client.ViewModel.Element
             CurrentDownloadRate = FormatUtilities.SpeedSuffix(_currentDownloadRateValue);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void BandwidthChanged(object sender, BandwidthChangedEventArgs bandwidthEventArgs)
         {
             if (!IsVpnConnected)
@@ -157,7 +153,6 @@ namespace CyviNor.Client.ViewModel.Element
             _currentUploadRateValue = bandwidthEventArgs.UploadDifference;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void BandwidthGraphViewModel_VpnConnectedEvent(object sender, EventArgs e)
         {
             // Clear Data
@@ -185,7 +180,6 @@ namespace CyviNor.Client.ViewModel.Element
             CurrentUploadRate = "0-";
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void UpdateXAxis(DateTime now)
         {
             AxisMax = now.Ticks + TimeSpan.FromSeconds(1).Ticks;

@@ -6,7 +6,6 @@ using CyviNor.Client.Services;
 using CyviNor.Utilities;
 using System.ComponentModel;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
@@ -185,7 +184,6 @@ namespace CyviNor.Client.ViewModel.Element
         }
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ConnectAnywhereViewModel(INetworkInfoService networkInfoService, IVpnService vpnService, ServerProviderService serverProviderService)
             : base(vpnService)
         {
@@ -210,7 +208,6 @@ namespace CyviNor.Client.ViewModel.Element
             networkInfoService.RefreshData();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void ConnectAnywhereViewModel_StatusChangeEvent(object sender, ConnectionStatusEventArgs e)
         {
             switch (e.Status)
@@ -239,7 +236,6 @@ namespace CyviNor.Client.ViewModel.Element
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void ServerProviderService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (sender is ServerProviderService)
@@ -254,7 +250,6 @@ namespace CyviNor.Client.ViewModel.Element
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void NetworkInfoService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var networkInfoService = sender as INetworkInfoService;

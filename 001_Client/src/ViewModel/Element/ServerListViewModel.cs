@@ -37,21 +37,15 @@ namespace CyviNor.Client.ViewModel.Element {
         private System.Windows.Data.ListCollectionView view;
         
         public System.Windows.Input.ICommand RefreshCommand {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.refreshCommand;
             }
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this.refreshCommand = value;
             }
         }
         
         public bool CanRefresh {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 if (((this.refreshTimer == null) 
                             || (this.refreshTimer.IsEnabled == false))) {
@@ -63,8 +57,6 @@ namespace CyviNor.Client.ViewModel.Element {
             }
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ServerListViewModel(CyviNor.Client.Services.IVpnService vpnService, CyviNor.Client.Services.ServerProviderService serverProviderService, CyviNor.Client.Services.UserProviderService userProviderService) : 
                 base(vpnService) {
             this.serverProviderService = serverProviderService;
@@ -79,8 +71,6 @@ namespace CyviNor.Client.ViewModel.Element {
             this.RefreshCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(new System.Action(this.Refresh));
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Refresh() {
             this.serverProviderService.RefreshFromApi(this.userProviderService.User);
             this.refreshTimer = new System.Windows.Threading.DispatcherTimer();
@@ -90,8 +80,6 @@ namespace CyviNor.Client.ViewModel.Element {
             this.RaisePropertyChanged(nameof(CanRefresh));
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnDataRefreshed(object sender, System.EventArgs e) {
               this.View = CollectionViewSource.GetDefaultView(this.serverProviderService.Countries.SelectMany(x => x.Cities.Where(c => !c.IsHidden)).ToList()) as ListCollectionView;
             if ((this.View != null)) {
@@ -102,13 +90,9 @@ namespace CyviNor.Client.ViewModel.Element {
         }
         
         public string CurrentFilter {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.currentFilter;
             }
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 if ((this.currentFilter == value)) {
                     return;
@@ -120,13 +104,9 @@ namespace CyviNor.Client.ViewModel.Element {
         }
         
         public ServerListViewModel.ServerSortType CurrentSort {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.currentSort;
             }
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 if ((this.currentSort == value)) {
                     return;
@@ -140,13 +120,9 @@ namespace CyviNor.Client.ViewModel.Element {
         }
         
         public bool SortDescending {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.sortDescending;
             }
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this.sortDescending = value;
                 this.View.CustomSort = null;
@@ -156,36 +132,25 @@ namespace CyviNor.Client.ViewModel.Element {
         }
         
         public System.Collections.Generic.List<ServerListViewModel.ServerSortType> SortTypes {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                   return System.Enum.GetValues(typeof(ServerSortType)).Cast<ServerSortType>().ToList();
             }
         }
         
         public System.Windows.Data.ListCollectionView View {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.view;
             }
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this.view = value;
                 this.RaisePropertyChanged(nameof(View));
             }
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        [System.Runtime.CompilerServices.SpecialName()]
         private System.Func<ZALNEVEL.Data.Entity.City, System.IComparable> GetSortKeySelector() {
             return new System.Func<ZALNEVEL.Data.Entity.City, System.IComparable>(this.GetSortKey);
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public int Compare(object x, object y) {
             if (((x is City) 
                         && (y is City))) {
@@ -197,8 +162,6 @@ namespace CyviNor.Client.ViewModel.Element {
             return 0;
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool FilterCity(object item) {
             City city = item as City;
             if (string.IsNullOrWhiteSpace(this.CurrentFilter)) {
@@ -216,16 +179,12 @@ namespace CyviNor.Client.ViewModel.Element {
             return false;
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnRefreshTimerTick(object sender, System.EventArgs e) {
             this.refreshTimer.Stop();
             this.refreshTimer.IsEnabled = false;
             this.RaisePropertyChanged(nameof(CanRefresh));
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private System.IComparable GetSortKey(ZALNEVEL.Data.Entity.City city) {
             ServerListViewModel.ServerSortType sortType = this.CurrentSort;
             switch (sortType) {

@@ -14,16 +14,12 @@ namespace CyviNor.Client.ViewModel.Element {
         
         private string vpnError;
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public VpnErrorViewModel(CyviNor.Client.Services.IVpnService vpnService) : 
                 base(vpnService) {
             vpnService.VpnInitiateError += this.OnVpnError;
             vpnService.VpnConnectionError += this.OnVpnError;
         }
         
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnVpnError(object sender, ExceptionEventArgs e) {
             if ((e.Error is ZALNEVEL.Vpn.VpnAuthenticationException)) {
                 this.VpnError = ZALNEVEL.Resources.Strings.AUTHENTICATION_INVALID_CREDENTIALS;
@@ -33,13 +29,9 @@ namespace CyviNor.Client.ViewModel.Element {
         }
         
         public string VpnError {
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.vpnError;
             }
-            [System.Diagnostics.DebuggerStepThroughAttribute()]
-            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 if (((string.IsNullOrEmpty(value) 
                             || (this.vpnError == value)) 

@@ -2,7 +2,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
     using System;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Markup;
@@ -22,26 +21,22 @@ namespace CyviNor.Client.Views.Standard.Elements {
         /// <summary>
         /// ForgotPasswordDialog Constructor
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ForgotPasswordDialog() {
             this.InitializeComponent();
             this.DataContext = this;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Button_Click(object sender, RoutedEventArgs e) {
             Close();
         }
         
         public RelayCommand YesCommand {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return yesCommand ?? (yesCommand = new RelayCommand(ExecuteYesCommandAction));
             }
         }
         
         public RelayCommand NoCommand {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return noCommand ?? (noCommand = new RelayCommand(ExecuteNoCommandAction));
             }
@@ -52,7 +47,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         /// </summary>
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeComponent() {
             if (_contentLoaded) {
                 return;
@@ -66,12 +60,10 @@ namespace CyviNor.Client.Views.Standard.Elements {
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             this._contentLoaded = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
@@ -82,14 +74,12 @@ namespace CyviNor.Client.Views.Standard.Elements {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExecuteYesCommandAction()
         {
             ProcessExtensions.LaunchUrl("https://account.vpn-provider.example/forgot-password");
             Close();
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExecuteNoCommandAction()
         {
             Close();

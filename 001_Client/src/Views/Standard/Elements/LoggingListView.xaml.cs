@@ -3,7 +3,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
     using System.Collections.Specialized;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -30,20 +29,17 @@ namespace CyviNor.Client.Views.Standard.Elements {
         /// <summary>
         /// LoggingListView Constructor
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public LoggingListView() {
             this.InitializeComponent();
             SimpleIoc.Default.GetInstance<LoggingListViewModel>().LogCollection.CollectionChanged += OnLogCollectionChanged;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PreviewMouseWheelToScrollToTop(object sender, MouseWheelEventArgs e) {
             var scrollViewer = (ScrollViewer)sender;
             scrollViewer.ScrollToVerticalOffset( scrollViewer.VerticalOffset - e.Delta );
             e.Handled = true;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnLogCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
             LogView.Items.MoveCurrentToLast();
             LogView.ScrollIntoView(LogView.Items.CurrentItem);
@@ -54,7 +50,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         /// </summary>
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeComponent() {
             if (_contentLoaded) {
                 return;
@@ -68,7 +63,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             switch (connectionId)
             {

@@ -2,7 +2,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
     using System;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Markup;
     
@@ -17,7 +16,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         /// <summary>
         /// ServerMaintenanceSoonDialog Constructor
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ServerMaintenanceSoonDialog() {
             this.InitializeComponent();
         }
@@ -27,7 +25,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         /// </summary>
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeComponent() {
             if (_contentLoaded) {
                 return;
@@ -41,7 +38,6 @@ namespace CyviNor.Client.Views.Standard.Elements {
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             this._contentLoaded = true;
         }

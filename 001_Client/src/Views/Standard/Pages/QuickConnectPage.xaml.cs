@@ -2,7 +2,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
     using System;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Markup;
@@ -21,7 +20,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         /// <summary>
         /// QuickConnectPage Constructor
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public QuickConnectPage() {
             this.InitializeComponent();
             Chart.Colors = new System.Collections.Generic.List<System.Windows.Media.Color> {
@@ -30,7 +28,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
             };
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             var comboBox = sender as ComboBox;
             if( comboBox?.SelectedIndex == -1 && comboBox.HasItems )
@@ -44,7 +41,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         /// </summary>
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeComponent() {
             if (_contentLoaded) {
                 return;
@@ -56,7 +52,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
             return System.Delegate.CreateDelegate(delegateType, this, handler);
         }
@@ -64,7 +59,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             switch (connectionId)
             {

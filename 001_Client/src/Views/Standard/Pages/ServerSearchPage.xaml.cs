@@ -2,7 +2,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
     using System;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -28,24 +27,20 @@ namespace CyviNor.Client.Views.Standard.Pages {
         /// <summary>
         /// ServerSearchPage Constructor
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ServerSearchPage() {
             this.InitializeComponent();
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PreviewMouseWheelToScrollToTop(object sender, MouseWheelEventArgs e) {
             var scrollViewer = (ScrollViewer)sender;
             scrollViewer.ScrollToVerticalOffset( scrollViewer.VerticalOffset - e.Delta );
             e.Handled = true;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ComboBox_SelectionChanged(object sender, EventArgs e) {
             sortSelectionChanged = true;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ComboBox_DropDownClosed(object sender, EventArgs e) {
             var viewModel = (sender as ComboBox)?.DataContext as CyviNor.Client.ViewModel.Element.ServerListViewModel;
             if( viewModel != null )
@@ -74,7 +69,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         /// </summary>
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeComponent() {
             if (_contentLoaded) {
                 return;
@@ -87,7 +81,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
             return System.Delegate.CreateDelegate(delegateType, this, handler);
         }
@@ -95,7 +88,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             switch (connectionId)
             {

@@ -2,7 +2,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
     using System;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -33,12 +32,10 @@ namespace CyviNor.Client.Views.Standard.Pages {
         /// <summary>
         /// SettingsPage Constructor
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SettingsPage() {
             this.InitializeComponent();
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PreviewMouseWheelToScrollToTop(object sender, MouseWheelEventArgs e) {
             var scrollviewer = (ScrollViewer)sender;
             scrollviewer.ScrollToVerticalOffset( scrollviewer.VerticalOffset - e.Delta );
@@ -50,7 +47,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         /// </summary>
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeComponent() {
             if (_contentLoaded) {
                 return;
@@ -63,7 +59,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
             return System.Delegate.CreateDelegate(delegateType, this, handler);
         }
@@ -71,7 +66,6 @@ namespace CyviNor.Client.Views.Standard.Pages {
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             switch (connectionId)
             {
